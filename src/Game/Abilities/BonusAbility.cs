@@ -1,0 +1,7 @@
+namespace Game.Abilities {
+    /// <summary>
+    /// Бонус
+    /// </summary>
+    public class BonusAbility : AbilityBase {
+    }
+}
