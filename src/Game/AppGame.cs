@@ -77,7 +77,7 @@ namespace Game {
         public static void RestartBattleScene() {
             if (Instance.battleScene == null) { return; }
 
-            if (Instance.battleScene.BattleStatus == BattleStatus.InBattle) {
+            if (Instance.battleScene.BattleStatus == BattleScene.Status.InProcess) {
                 BattleSceneInstance.StopBattle();
             }
 

@@ -5,10 +5,8 @@ using UnityEngine;
 using UI.Views;
 using Game.Abilities;
 using Game.AI.AttackWaves;
-using Game.AI.BehaviorTrees;
 using Game.Entities;
 using Game.UI;
-using Store.Achievments;
 using Store.Statistics;
 using AchievmentTypes = Store.Achievments.AchievmentTypes;
 using Store;
@@ -482,7 +480,7 @@ namespace Game
 			}
 			if(gs.SessionsCount >= 255)
 			{
-				currentUserProfile.Achievments.Complete(AchievmentTypes.Play25Sessions);
+				currentUserProfile.Achievments.Complete(AchievmentTypes.Play255Sessions);
 			}
 			switch(_player.Level)
 			{

@@ -192,13 +192,13 @@ namespace Game.LeaderBoard
 			try
 			{
 				
-				var orQuery = new ParseQuery<ParseUser>();
+				ParseQuery<ParseUser> orQuery = null;
 				List<UserRank> response = new List<UserRank>();
 				
 				foreach(var fbID in userFBIndexes)
 				{
 					var innerQuery = ParseUser.Query.WhereEqualTo("facebookId", fbID);
-					orQuery = orQuery.Or(new [] { innerQuery });
+					orQuery = orQuery == null ? innerQuery : orQuery.Or(new [] { innerQuery });
 				}
 				
 				orQuery.FindAsync().ContinueWith((t) => {

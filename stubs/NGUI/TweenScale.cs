@@ -1,0 +1,16 @@
+// Stand-in for NGUI's TweenScale: tweens the local scale of its object.
+using UnityEngine;
+
+public class TweenScale : UITweener {
+    public Vector3 from = Vector3.one;
+    public Vector3 to = Vector3.one;
+
+    public Vector3 value {
+        get { return transform.localScale; }
+        set { transform.localScale = value; }
+    }
+
+    protected override void OnUpdate(float factor, bool isFinished) {
+        value = new Vector3(Lerp(from.x, to.x, factor), Lerp(from.y, to.y, factor), Lerp(from.z, to.z, factor));
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for UnityEngine.Debug: writes each log to standard output on one line, warnings and
+// errors prefixed.
+using System;
+
+namespace UnityEngine {
+    public static class Debug {
+        static void Write(string prefix, object message) {
+            string text = message == null ? "Null" : message.ToString();
+            text = text.Replace("\r\n", "\n").Replace('\n', ' ').Replace('\r', ' ');
+            Console.WriteLine(prefix + text);
+        }
+
+        public static void Log(object message) { Write("", message); }
+        public static void Log(object message, Object context) { Write("", message); }
+        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
+        public static void LogWarning(object message) { Write("Warning: ", message); }
+        public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
+        public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
+        public static void LogError(object message) { Write("Error: ", message); }
+        public static void LogError(object message, Object context) { Write("Error: ", message); }
+        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
+        public static void LogException(Exception exception) { Write("Error: ", exception.GetType().Name + ": " + exception.Message); }
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+    }
+}

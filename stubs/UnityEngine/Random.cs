@@ -1,0 +1,52 @@
+// Stand-in for UnityEngine.Random: a seedable xorshift128 generator; Range(int, int) excludes the
+// top, Range(float, float) includes it.
+using System;
+
+namespace UnityEngine {
+    public static class Random {
+        static uint s0, s1, s2, s3;
+        static int currentSeed;
+
+        static Random() { InitState(0); }
+
+        public static void InitState(int seed) {
+            currentSeed = seed;
+            s0 = (uint)seed;
+            s1 = s0 * 1812433253u + 1u;
+            s2 = s1 * 1812433253u + 1u;
+            s3 = s2 * 1812433253u + 1u;
+        }
+
+        public static int seed {
+            get { return currentSeed; }
+            set { InitState(value); }
+        }
+
+        static uint Next() {
+            uint t = s0 ^ (s0 << 11);
+            s0 = s1;
+            s1 = s2;
+            s2 = s3;
+            s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
+            return s3;
+        }
+
+        // A float in [0, 1], both ends included.
+        public static float value { get { return (Next() & 0x7FFFFFu) / (float)0x7FFFFF; } }
+
+        public static float Range(float min, float max) { return min + (max - min) * value; }
+
+        public static int Range(int min, int max) {
+            if (min == max) return min;
+            if (min < max) return min + (int)(Next() % (uint)(max - min));
+            return min - (int)(Next() % (uint)(min - max));
+        }
+
+        public static Vector2 insideUnitCircle {
+            get {
+                float angle = value * Mathf.PI * 2f, r = (float)Math.Sqrt(value);
+                return new Vector2((float)Math.Cos(angle) * r, (float)Math.Sin(angle) * r);
+            }
+        }
+    }
+}
