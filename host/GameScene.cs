@@ -87,8 +87,8 @@ namespace Host {
 
         static MainScreenView BuildMainScreen(Transform root) {
             GameObject go = Make("MainScreenView", root, active: false);
-            TweenAlpha textBlur = Tween<TweenAlpha>(Label("TitleBlur", go.transform, "", 0f, 200f).gameObject, 0.5f);
-            TweenAlpha text = Tween<TweenAlpha>(Label("Title", go.transform, "", 0f, 200f).gameObject, 0.5f);
+            TweenAlpha textBlur = Tween<TweenAlpha>(Sprite("TitleBlur", go.transform, "title_blur", 0f, 200f, 600, 120).gameObject, 0.5f);
+            TweenAlpha text = Tween<TweenAlpha>(Sprite("Title", go.transform, "title", 0f, 200f, 600, 120).gameObject, 0.5f);
             TweenScale play = Tween<TweenScale>(Button("PlayButton", go.transform, null, 0f, 0f).gameObject, 0.3f);
             TweenScale achiev = Tween<TweenScale>(Button("AchievButton", go.transform, null, -200f, -150f).gameObject, 0.3f);
             TweenScale share = Tween<TweenScale>(Button("ShareButton", go.transform, null, 200f, -150f).gameObject, 0.3f);

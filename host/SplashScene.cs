@@ -25,7 +25,9 @@ namespace Host {
             LogoView logoView = Add<LogoView>(logo,
                 "_leftCorner", leftCorner, "_rightCorner", rightCorner, "_logo00", logo00, "_logo01", logo01);
             logo00.alpha = 0f;
-            Tween<TweenAlpha>(logo00.gameObject, 1f, logoView.LogoAnimationComplete).to = 1f;
+            TweenAlpha fadeIn = Tween<TweenAlpha>(logo00.gameObject, 1f, logoView.LogoAnimationComplete);
+            fadeIn.from = 0f;
+            fadeIn.to = 1f;
 
             Add<SplashScreenViewsController>(Make("SplashScreen"), "_logoView", logoView, "MiscPanel", misc);
             Activate();
