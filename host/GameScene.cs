@@ -336,10 +336,10 @@ namespace Host {
             SpawnPosition top = Spawn("SpawnTop", field, 0f, 280f, -90f);
             SpawnPosition bottom = Spawn("SpawnBottom", field, 0f, -280f, 90f);
             Add<AttackManagerSettings>(Make("AttackManagerSettings"), "attackWaves", new[] {
-                Wave(4f, SubWave("yellow", yellow, left, 0f, 2, 2f)),
-                Wave(2f, SubWave("yellow", yellow, right, 0f, 1, 1f), SubWave("red", red, top, 1f, 1, 1f)),
-                Wave(3f, SubWave("yellow", yellow, bottom, 0f, 2, 2f), SubWave("yellow", yellow, top, 1f, 1, 1f)),
-                Wave(3f, SubWave("yellow", yellow, left, 0f, 3, 3f), SubWave("red", red, bottom, 2f, 1, 1f))
+                Wave(4f, SubWave("yellow", yellow, top, 0f, 2, 2f)),
+                Wave(2f, SubWave("yellow", yellow, right, 0f, 1, 1f), SubWave("red", red, bottom, 1f, 1, 1f)),
+                Wave(3f, SubWave("yellow", yellow, left, 0f, 2, 2f), SubWave("yellow", yellow, top, 1f, 1, 1f)),
+                Wave(3f, SubWave("yellow", yellow, bottom, 0f, 3, 3f), SubWave("red", red, left, 2f, 1, 1f))
             });
         }
 
