@@ -207,14 +207,15 @@ namespace Host {
         static UIGamePause BuildPause(Transform root) {
             GameObject go = Make("GamePause", root, active: false);
             go.AddComponent<UIPanel>();
-            Transform ads = Make("RemoveAdsButton", go.transform, 0f, -250f).transform;
-            UIGamePause pause = Add<UIGamePause>(go, "addeals", ads);
-            Tween<TweenAlpha>(go, 0.3f, pause.TweenAlphaAnimEnd);
-            ads.gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(() =>
+            // The "no ads" purchase: once bought, ads stop and the button goes.
+            UIButton ads = Button("RemoveAdsButton", go.transform, null, 0f, -250f);
+            ads.onClick.Add(new EventDelegate(() =>
                 PurchasesManager.BuyProduct(PurchasesManager.REMOVE_ADS_SKU, () => {
                     AdsManager.Instance.IsDisabled = true;
                     ads.gameObject.SetActive(false);
                 })));
+            UIGamePause pause = Add<UIGamePause>(go, "addeals", ads.transform);
+            Tween<TweenAlpha>(go, 0.3f, pause.TweenAlphaAnimEnd);
             Button("ResumeButton", go.transform, pause.OnPlayClick, 0f, 150f);
             Button("RestartButton", go.transform, pause.Restart, 0f, 50f);
             Button("MenuButton", go.transform, () => ((GameScreenViewsController)App.Instance.ViewsController).GoMainMenu(), 0f, -50f);
@@ -231,7 +232,7 @@ namespace Host {
             GameObject go = Make("AchievmentPopup", root, 0f, 250f);
             UILabel message = Label("AchieveMessage", go.transform, "", 0f, 0f, false);
             AchievmentPopup popup = Add<AchievmentPopup>(go, "_achieveMessage", message,
-                "_achieveIcon", Sprite("AchieveIcon", go.transform, "achiev_done", -300f, 0f, 64, 64));
+                "_achieveIcon", Sprite("AchieveIcon", message.transform, "achiev_done", -300f, 0f, 64, 64));
             Tween<TweenAlpha>(message.gameObject, 0.5f, popup.AchieveAnimationEnd);
             TweenPosition move = Tween<TweenPosition>(message.gameObject, 0.5f);
             move.from = new Vector3(0f, 60f, 0f);

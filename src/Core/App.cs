@@ -50,12 +50,15 @@ namespace Core {
             LoadUserProfile(false);
         }
 
-        private void Start() {
-            PurchasesManager.Init();
-        }
-
+        /// <summary>
+        /// The store's answers reach the game scene's AdsManager, so purchases start with that
+        /// scene.
+        /// </summary>
         private void OnLevelWasLoaded(int level) {
             ViewsController.SetAppVersion(kAppVersion);
+            if (level == (int)Scenes.Game) {
+                PurchasesManager.Init();
+            }
         }
 
         private void Update() {

@@ -839,6 +839,7 @@ namespace Game.LeaderBoard
 				return;
 
 			_myRank = RetrieveUserRankData(pUser);
+			_myRank.FacebookId = long.Parse(fbInstance.UserId);
 
 			if (FacebookMeLogin != null)
 				FacebookMeLogin(this, EventArgs.Empty);

@@ -24,7 +24,7 @@ namespace UI.Views {
             _picture.spriteName = string.IsNullOrEmpty(rank.Picture) ? "default_avatar" : rank.Picture;
             isFbItem = rank.FacebookId > 0;
             IsSelected = rank.isMe;
-            // Friends' rows carry their global rank; other rows are numbered by position.
+            // Friends' rows carry the rank the manager gave them; other rows are numbered by position.
             if (rank.Rank > 0) {
                 Index = rank.Rank;
             }
