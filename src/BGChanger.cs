@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -13,15 +14,16 @@ public class BGChanger : MonoBehaviour {
     [SerializeField]
     private string[] _backgrounds;
 
-    private int _current;
-
     void Awake() {
         instance = this;
         ChangeBGNormal();
     }
 
+    /// <summary>
+    /// The next background after the one shown (the pause may have put back an earlier one).
+    /// </summary>
     public void ChangeBG() {
-        SetBG((_current + 1) % _backgrounds.Length);
+        SetBG((Array.IndexOf(_backgrounds, bg.spriteName) + 1) % _backgrounds.Length);
     }
 
     public void ChangeBGNormal() {
@@ -33,7 +35,6 @@ public class BGChanger : MonoBehaviour {
     }
 
     private void SetBG(int index) {
-        _current = index;
         bg.spriteName = _backgrounds[index];
         staticBG.spriteName = _backgrounds[index];
     }

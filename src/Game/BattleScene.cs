@@ -267,7 +267,7 @@ namespace Game
 					_bonusUI.Progress = 0;
 					bonusScoreAcc = 0;
 					_nextBonus = Store.BonusSettings.BonusTypes.None;
-					_currentBonusLevel = _bonusSettings.PullLevel();
+					_currentBonusLevel = _bonusSettings.PullLevel() ?? _currentBonusLevel;
 					_bonusDuration = _currentBonusLevel.Duration;
 				}
 				

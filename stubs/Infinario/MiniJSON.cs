@@ -32,7 +32,8 @@ namespace Infinario.MiniJSON {
             return Encoding.UTF8.GetString(stream.ToArray());
         }
 
-        static object ToObject(JsonElement element) {
+        // Also the Parse stand-in's reader of its users file.
+        internal static object ToObject(JsonElement element) {
             switch (element.ValueKind) {
                 case JsonValueKind.Object:
                     var dict = new Dictionary<string, object>();

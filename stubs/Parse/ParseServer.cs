@@ -142,33 +142,9 @@ namespace Parse {
         }
 
         // JSON to plain values: objects as Dictionary<string, object>, arrays as List<object>,
-        // whole numbers as long, other numbers as double.
+        // whole numbers as long, other numbers as double (MiniJSON's types).
         internal static object FromJson(JsonElement element) {
-            switch (element.ValueKind) {
-                case JsonValueKind.Object:
-                    var dict = new Dictionary<string, object>();
-                    foreach (var p in element.EnumerateObject())
-                        dict[p.Name] = FromJson(p.Value);
-                    return dict;
-                case JsonValueKind.Array:
-                    var list = new List<object>();
-                    foreach (var item in element.EnumerateArray())
-                        list.Add(FromJson(item));
-                    return list;
-                case JsonValueKind.String:
-                    return element.GetString();
-                case JsonValueKind.Number:
-                    long whole;
-                    if (element.TryGetInt64(out whole))
-                        return whole;
-                    return element.GetDouble();
-                case JsonValueKind.True:
-                    return true;
-                case JsonValueKind.False:
-                    return false;
-                default:
-                    return null;
-            }
+            return Infinario.MiniJSON.Json.ToObject(element);
         }
 
         // ---- values ----
