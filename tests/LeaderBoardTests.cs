@@ -149,8 +149,10 @@ namespace Game.Tests {
                 File.WriteAllText(path, JsonSerializer.Serialize(users));
 
                 List<UserRank> inside = null, beyond = null;
-                LeaderBoardManager.Instance.GetGlobalUserRanks(0, 8, (list, code) => inside = list);
-                LeaderBoardManager.Instance.GetGlobalUserRanks(10, 18, (list, code) => beyond = list);
+                EngineLoop.Run(() => {
+                    LeaderBoardManager.Instance.GetGlobalUserRanks(0, 8, (list, code) => inside = list);
+                    LeaderBoardManager.Instance.GetGlobalUserRanks(10, 18, (list, code) => beyond = list);
+                });
                 run.Do("seconds 1");
                 Assert.Equal("Gert", inside[0].Name);
                 // Rows 10 on, counted with the newcomer on top: Karl, Frank, Lena, then the player.
