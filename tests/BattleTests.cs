@@ -10,9 +10,6 @@ using Xunit;
 
 namespace Game.Tests {
     public class BattleTests {
-        static readonly Vector3 ScreenCentre = new Vector3(640f, 360f, 0f);
-        Vector3 _finger = ScreenCentre;
-
         static BattleScene Battle { get { return AppGame.BattleSceneInstance; } }
 
         static Entity Hero { get { return Battle.Player.HeroEntity; } }
@@ -25,20 +22,9 @@ namespace Game.Tests {
             get { return Battle.EntityManager.GetEntities().Where(e => e.PlayerType == Player.Types.Assaulter).ToList(); }
         }
 
-        /// <summary>
-        /// Drags the finger so that the hero heads for the target, a step a frame.
-        /// </summary>
-        void DragHeroTowards(GameRun run, System.Func<Vector3> target, System.Func<bool> done, int steps = 300) {
-            for (int i = 0; i < steps && !done(); i++) {
-                Vector3 delta = target() - Hero.Position;
-                _finger += delta.magnitude > 20f ? delta.normalized * 20f : delta;
-                run.Do(string.Format(CultureInfo.InvariantCulture, "move {0} {1}", _finger.x, _finger.y));
-            }
-        }
-
-        int CatchCoin(GameRun run) {
+        static int CatchCoin(GameRun run) {
             int score = Battle.Player.Score;
-            DragHeroTowards(run, () => Coin.transform.position, () => Battle.Player.Score > score);
+            run.CollectCoinsUntil(() => Battle.Player.Score > score);
             return Battle.Player.Score - score;
         }
 
@@ -49,34 +35,34 @@ namespace Game.Tests {
                 Assert.Equal(BattleScene.Status.InProcess, Battle.BattleStatus);
                 Assert.False(Battle.IsPaused);
 
-                // The drag moves the hero; the left wall stops it.
-                DragHeroTowards(run, () => Hero.Position + Vector3.left * 100f, () => false, 80);
-                Assert.InRange(Hero.Position.x, -572f, -560f);
-                Assert.True(_finger.x - ScreenCentre.x < -1000f);
-
                 Vector3 coinBefore = Coin.transform.position;
                 int points = CatchCoin(run);
                 Assert.InRange(points, 1, 5);
                 Assert.Equal(points.ToString(), GameRun.Text("ScoreLabel"));
                 Assert.NotEqual(coinBefore, Coin.transform.position);
 
-                // The first coin lets the waves run: the markers show, then the enemies come.
-                run.Do("seconds 1.5");
-                Assert.True(GameRun.Shown("FormPos"));
-                run.Do("seconds 1.7");
-                Assert.False(GameRun.Shown("FormPos"));
-                Assert.NotEmpty(Enemies);
+                // The drag moves the hero by the finger's move; the left wall (at -600) stops it a
+                // radius short of where the finger went.
+                run.MoveHeroTo(new Vector3(-590f, Hero.Position.y, 0f));
+                Assert.InRange(Hero.Position.x, -571f, -569f);
 
                 run.Do("release");
                 Assert.True(Battle.Settings.PauseFade.activeSelf);
                 Assert.True(Battle.Timer.Scale < 0.001f);
-                run.Do(string.Format(CultureInfo.InvariantCulture, "press {0} {1}", _finger.x, _finger.y));
+                run.Do(string.Format(CultureInfo.InvariantCulture, "press {0} {1}", Hero.Position.x + 640f, Hero.Position.y + 360f));
                 Assert.False(Battle.Settings.PauseFade.activeSelf);
                 Assert.Equal(1.35f, Battle.Timer.Scale);
 
-                DragHeroTowards(run, () => Enemies.OrderBy(e => (e.Position - Hero.Position).magnitude).First().Position,
-                    () => Battle.BattleStatus == BattleScene.Status.Failed, 600);
-                Assert.Equal(BattleScene.Status.Failed, Battle.BattleStatus);
+                // The first coin lets the waves run: the markers show, then the enemies come.
+                run.Do("seconds 1");
+                Assert.True(GameRun.Shown("FormPos"));
+                run.Do("seconds 2.2");
+                Assert.False(GameRun.Shown("FormPos"));
+                Assert.NotEmpty(Enemies);
+
+                while (Battle.BattleStatus == BattleScene.Status.InProcess) {
+                    run.MoveHeroTo(Enemies.OrderBy(e => (e.Position - Hero.Position).magnitude).First().Position);
+                }
                 int score = Battle.Player.Score;
                 run.Do("seconds 2");
                 Assert.True(GameRun.Shown("EndLoseForm"));
@@ -162,7 +148,7 @@ namespace Game.Tests {
 
                 var zones = Battle.Settings.spawnZones.Select(z => new Bounds(z.transform.position, z.size)).ToArray();
                 var heroZone = zones[0];
-                DragHeroTowards(run, () => heroZone.center, () => (Hero.Position - heroZone.center).magnitude < 1f);
+                run.MoveHeroTo(heroZone.center);
                 var places = new HashSet<Vector3>();
                 for (int i = 0; i < 40; i++) {
                     run.Do("seconds 1");

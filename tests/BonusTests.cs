@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using Game.Abilities;
 using Store;
@@ -8,20 +7,6 @@ using Xunit;
 namespace Game.Tests {
     public class BonusTests {
         static BattleScene Battle { get { return AppGame.BattleSceneInstance; } }
-
-        /// <summary>
-        /// Drags the held hero onto a point of the field (the finger stays on the hero, and the
-        /// screen is the field moved by (640, 360)), then runs a frame.
-        /// </summary>
-        static void MoveHeroTo(GameRun run, Vector3 world) {
-            run.Do(string.Format(CultureInfo.InvariantCulture, "move {0} {1}\nframes 1", world.x + 640f, world.y + 360f));
-        }
-
-        static void CollectCoinsUntil(GameRun run, System.Func<bool> done) {
-            while (!done()) {
-                MoveHeroTo(run, GameObject.Find("Coin(Clone)").transform.position);
-            }
-        }
 
         static MoveAbility[] EnemyMoves() {
             return Battle.EntityManager.GetEntities().Where(e => e.PlayerType == Player.Types.Assaulter)
@@ -41,18 +26,18 @@ namespace Game.Tests {
                 UISprite bar = GameRun.Find<UISprite>("Progress");
                 int emptyWidth = bar.width;
 
-                CollectCoinsUntil(run, () => Battle.Player.Score >= 25);
+                run.CollectCoinsUntil(() => Battle.Player.Score >= 25);
                 run.Do("seconds 1");
                 Assert.InRange(bar.width, emptyWidth + 100, 200);
 
-                CollectCoinsUntil(run, () => Battle.Player.Level == 1);
+                run.CollectCoinsUntil(() => Battle.Player.Level == 1);
                 run.Do("seconds 1");
                 Assert.Equal("2", GameRun.Text("LevelLabel"));
                 Assert.Equal("level 2", GameRun.Text("NewLevelText"));
                 Assert.InRange(bar.width, emptyWidth, emptyWidth + 40);
                 Assert.Equal("bg_normal", GameRun.Find<UISprite>("Background").spriteName);
 
-                CollectCoinsUntil(run, () => Battle.Player.Level == 2);
+                run.CollectCoinsUntil(() => Battle.Player.Level == 2);
                 run.Do("frames 2");
                 Assert.Equal("3", GameRun.Text("LevelLabel"));
                 Assert.Equal("level 3", GameRun.Text("NewLevelText"));
@@ -164,7 +149,7 @@ namespace Game.Tests {
             using (var run = new GameRun()) {
                 run.StartBattle();
                 if (waves) {
-                    CollectCoinsUntil(run, () => Battle.Player.Score > 0);
+                    run.CollectCoinsUntil(() => Battle.Player.Score > 0);
                 }
                 foreach (int gain in gains) {
                     Battle.Player.Score += gain;
@@ -172,7 +157,7 @@ namespace Game.Tests {
                 while (!GameRun.Shown(pickup)) {
                     run.Do("frames 1");
                 }
-                MoveHeroTo(run, GameObject.Find(pickup).transform.position);
+                run.MoveHeroTo(GameObject.Find(pickup).transform.position);
                 Assert.False(GameRun.Shown(pickup));
                 Assert.Equal(new[] { type }, Battle.BattleStatistic.BonusesCollected);
 

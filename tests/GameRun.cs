@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Host;
@@ -59,6 +60,20 @@ namespace Game.Tests {
                 Do("click TutorialCloseButton\nseconds 0.5");
             }
             Do("press 640 360\nframes 2");
+        }
+
+        /// <summary>
+        /// Drags the held hero onto a point of the field: the finger, on the hero, moves to that
+        /// point's place on the screen (the field is the screen moved by (640, 360)); then a frame.
+        /// </summary>
+        public void MoveHeroTo(Vector3 world) {
+            Do(string.Format(CultureInfo.InvariantCulture, "move {0} {1}\nframes 1", world.x + 640f, world.y + 360f));
+        }
+
+        public void CollectCoinsUntil(Func<bool> done) {
+            while (!done()) {
+                MoveHeroTo(GameObject.Find("Coin(Clone)").transform.position);
+            }
         }
 
         public static T Find<T>(string name) where T : Component {

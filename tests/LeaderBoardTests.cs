@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using Game.Abilities;
 using Game.Entities;
 using Game.LeaderBoard;
 using UnityEngine;
@@ -59,19 +58,13 @@ namespace Game.Tests {
             return u.TryGetProperty("authData", out _);
         }
 
-        Vector3 _finger;
-
-        // Plays as a player: the finger drags the hero onto coins up to the points, then into an enemy.
-        int PlayAndLose(GameRun run, int points) {
-            _finger = new Vector3(640f, 360f, 0f);
+        // Plays as a player: the hero is dragged onto coins up to the points, then into an enemy.
+        static int PlayAndLose(GameRun run, int points) {
             BattleScene battle = AppGame.BattleSceneInstance;
+            run.CollectCoinsUntil(() => battle.Player.Score >= points);
             for (int i = 0; i < 5000 && battle.BattleStatus == BattleScene.Status.InProcess; i++) {
-                Entity target = battle.Player.Score < points
-                    ? battle.EntityManager.GetEntities().First(e => e.GetAbility<CoinAbility>() != null && e.gameObject.activeSelf)
-                    : battle.EntityManager.GetEntities().Where(e => e.PlayerType == Player.Types.Assaulter).FirstOrDefault();
-                Vector3 delta = target == null ? Vector3.zero : target.transform.position - battle.Player.HeroEntity.Position;
-                _finger += delta.magnitude > 20f ? delta.normalized * 20f : delta;
-                run.Do(string.Format(CultureInfo.InvariantCulture, "move {0} {1}", _finger.x, _finger.y));
+                Entity enemy = battle.EntityManager.GetEntities().FirstOrDefault(e => e.PlayerType == Player.Types.Assaulter);
+                run.MoveHeroTo(enemy == null ? battle.Player.HeroEntity.Position : enemy.transform.position);
             }
             Assert.Equal(BattleScene.Status.Failed, battle.BattleStatus);
             return battle.Player.Score;
