@@ -26,9 +26,6 @@ public class EventDelegate {
         mMethodName = methodName;
     }
 
-    public MonoBehaviour target { get { return mTarget; } }
-    public string methodName { get { return mMethodName; } }
-
     // The delegate to run: rebuilt from target and name when the cached one is not bound to the
     // current target (e.g. after the owner was cloned); null when the target was destroyed.
     Callback GetCallback() {
@@ -62,33 +59,5 @@ public class EventDelegate {
             EventDelegate del = list[i];
             if (del != null) del.Execute();
         }
-    }
-
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback) {
-        return Add(list, new EventDelegate(callback));
-    }
-
-    // Adds the delegate unless the list already holds the same call.
-    public static EventDelegate Add(List<EventDelegate> list, EventDelegate del) {
-        foreach (EventDelegate d in list)
-            if (d != null && d.SameCall(del)) return d;
-        list.Add(del);
-        return del;
-    }
-
-    public static EventDelegate Set(List<EventDelegate> list, Callback callback) {
-        list.Clear();
-        return Add(list, callback);
-    }
-
-    public static void Set(List<EventDelegate> list, EventDelegate del) {
-        list.Clear();
-        list.Add(del);
-    }
-
-    bool SameCall(EventDelegate other) {
-        if (!string.IsNullOrEmpty(mMethodName))
-            return ReferenceEquals(mTarget, other.mTarget) && mMethodName == other.mMethodName;
-        return string.IsNullOrEmpty(other.mMethodName) && Equals(mCachedCallback, other.mCachedCallback);
     }
 }

@@ -11,10 +11,6 @@ public static class NGUITools {
         return mb != null && mb.enabled && mb.gameObject.activeInHierarchy;
     }
 
-    public static void SetActive(GameObject go, bool state) {
-        if (go != null) go.SetActive(state);
-    }
-
     // The first T on the object or on one of its parents.
     public static T FindInParents<T>(GameObject go) where T : Component {
         if (go == null) return null;

@@ -4,13 +4,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class UIButton : MonoBehaviour {
-    // The button whose onClick delegates are running.
-    public static UIButton current;
-
     public List<EventDelegate> onClick = new List<EventDelegate>();
 
     [SerializeField] string mNormalSprite;
-    [SerializeField] bool mIsEnabled = true;
 
     public string normalSprite {
         get { return mNormalSprite; }
@@ -21,15 +17,7 @@ public class UIButton : MonoBehaviour {
         }
     }
 
-    public bool isEnabled {
-        get { return enabled && mIsEnabled; }
-        set { mIsEnabled = value; }
-    }
-
     void OnClick() {
-        if (current != null || !isEnabled) return;
-        current = this;
-        try { EventDelegate.Execute(onClick); }
-        finally { current = null; }
+        if (enabled) EventDelegate.Execute(onClick);
     }
 }

@@ -27,7 +27,6 @@ namespace UnityEngine {
         public static string loadedLevelName { get; internal set; } = "";
         public static int loadedLevel { get; internal set; } = -1;
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
         // Read from the GAME_INTERNET environment variable at each call.
@@ -59,7 +58,6 @@ namespace UnityEngine {
     }
 
     public class AsyncOperation : YieldInstruction {
-        public bool isDone { get { return true; } }
         public float progress { get { return 1f; } }
     }
 

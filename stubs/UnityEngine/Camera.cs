@@ -11,7 +11,6 @@ namespace UnityEngine {
         public float farClipPlane = 1000f;
         public int cullingMask = -1;
         public float depth;
-        public Color backgroundColor = Color.black;
 
         // The first enabled camera on an active object tagged "MainCamera".
         public static Camera main {
@@ -33,12 +32,8 @@ namespace UnityEngine {
             }
         }
 
-        public static int allCamerasCount { get { return allCameras.Length; } }
 
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
         public float aspect { get { return Screen.height > 0 ? Screen.width / (float)Screen.height : 1f; } }
-        public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
 
         float UnitsPerPixel { get { return Screen.height > 0 ? 2f * orthographicSize / Screen.height : 0f; } }
 
@@ -60,12 +55,7 @@ namespace UnityEngine {
             return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position) {
-            return new Vector3(position.x * Screen.width, position.y * Screen.height, position.z);
-        }
 
-        public Vector3 WorldToViewportPoint(Vector3 position) { return ScreenToViewportPoint(WorldToScreenPoint(position)); }
-        public Vector3 ViewportToWorldPoint(Vector3 position) { return ScreenToWorldPoint(ViewportToScreenPoint(position)); }
 
         // The ray starts at the world point under the screen point, at the camera's depth, and
         // looks along the camera's forward axis (+z unrotated).
@@ -73,6 +63,5 @@ namespace UnityEngine {
             return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), transform.forward);
         }
 
-        public Ray ViewportPointToRay(Vector3 position) { return ScreenPointToRay(ViewportToScreenPoint(position)); }
     }
 }

@@ -70,6 +70,5 @@ namespace UnityEngine {
             }
         }
 
-        public bool isActiveAndEnabled { get { return m_Enabled && go.activeInHierarchy; } }
     }
 }

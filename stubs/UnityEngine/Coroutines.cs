@@ -1,26 +1,16 @@
 // Part of the engine stand-in: runs MonoBehaviour coroutines (null, WaitForSeconds in game time,
-// WaitForEndOfFrame, WaitForFixedUpdate, nested IEnumerator/Coroutine) and Invoke calls.
+// WaitForEndOfFrame, nested IEnumerator/Coroutine).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
     internal static class Coroutines {
-        class Invocation {
-            public MonoBehaviour owner;
-            public string method;
-            public double time;
-            public float repeat;
-            public bool done;
-        }
-
         static readonly List<Coroutine> running = new List<Coroutine>();
-        static readonly List<Invocation> invokes = new List<Invocation>();
 
         internal static void Clear() {
             foreach (var co in running) co.done = true;
             running.Clear();
-            invokes.Clear();
         }
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName) {
@@ -51,16 +41,12 @@ namespace UnityEngine {
             co.waitFor = null;
             co.resumeTime = -1;
             co.endOfFrame = -1;
-            co.fixedStep = false;
             co.resumeFrame = EngineLoop.frameCount + 1;
             if (y is WaitForSeconds w) {
                 co.resumeTime = EngineLoop.time + w.seconds;
             } else if (y is WaitForEndOfFrame) {
                 co.endOfFrame = EngineLoop.inEndOfFrame ? EngineLoop.frameCount + 1 : EngineLoop.frameCount;
                 co.resumeFrame = co.endOfFrame;
-            } else if (y is WaitForFixedUpdate) {
-                co.fixedStep = true;
-                co.resumeFrame = 0;
             } else if (y is Coroutine c) {
                 co.waitFor = c;
             } else if (y is IEnumerator nested) {
@@ -94,50 +80,15 @@ namespace UnityEngine {
 
         // Coroutines waiting for null, WaitForSeconds or another coroutine: after Update.
         internal static void ResumeAfterUpdate() {
-            Resume(c => c.endOfFrame < 0 && !c.fixedStep);
-            RunInvokes();
+            Resume(c => c.endOfFrame < 0);
         }
 
         internal static void ResumeEndOfFrame() { Resume(c => c.endOfFrame >= 0); }
-
-        internal static void ResumeFixed() {
-            Resume(c => c.fixedStep);
-        }
 
         internal static void Stop(MonoBehaviour owner, Func<Coroutine, bool> which) {
             foreach (var co in running) {
                 if (ReferenceEquals(co.owner, owner) && which(co)) co.done = true;
             }
-        }
-
-        internal static void AddInvoke(MonoBehaviour owner, string method, float delay, float repeat) {
-            invokes.Add(new Invocation { owner = owner, method = method, time = EngineLoop.time + delay, repeat = repeat });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method) {
-            foreach (var inv in invokes) {
-                if (ReferenceEquals(inv.owner, owner) && (method == null || inv.method == method)) inv.done = true;
-            }
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) {
-            return invokes.Exists(i => !i.done && ReferenceEquals(i.owner, owner) && i.method == method);
-        }
-
-        static void RunInvokes() {
-            foreach (var inv in invokes.ToArray()) {
-                if (inv.done) continue;
-                if (inv.owner.destroyed || !inv.owner.go.IsLive) {
-                    inv.done = true;
-                    continue;
-                }
-                if (!inv.owner.go.activeInHierarchy || EngineLoop.time < inv.time - 1e-5) continue;
-                if (inv.repeat > 0) inv.time += inv.repeat; else inv.done = true;
-                var m = EngineLoop.Messages.Find(inv.owner.GetType(), inv.method, 0);
-                if (m == null) Debug.LogError("Trying to Invoke method: " + inv.owner.GetType().Name + "." + inv.method + " couldn't be called.");
-                else EngineLoop.Messages.Call(inv.owner, m, null);
-            }
-            invokes.RemoveAll(i => i.done);
         }
     }
 }

@@ -98,7 +98,6 @@ namespace UnityEngine {
                     RunStarts();
                     CallAll("FixedUpdate");
                     Physics2D.Step();
-                    Coroutines.ResumeFixed();
                     inFixed = false;
                     scheduler.RunPending();
                 }
@@ -250,7 +249,6 @@ namespace UnityEngine {
                 c.destroyed = true;
                 if (c is MonoBehaviour mb) {
                     Coroutines.Stop(mb, co => true);
-                    Coroutines.CancelInvoke(mb, null);
                 }
             } else {
                 obj.destroyed = true;
@@ -289,7 +287,6 @@ namespace UnityEngine {
                     c.destroyed = true;
                     if (c is MonoBehaviour mb) {
                         Coroutines.Stop(mb, co => true);
-                        Coroutines.CancelInvoke(mb, null);
                     }
                 }
             }

@@ -236,19 +236,7 @@ namespace UnityEngine {
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 
-        public static GameObject FindGameObjectWithTag(string tag) {
-            var all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
 
-        public static GameObject[] FindGameObjectsWithTag(string tag) {
-            var list = new List<GameObject>();
-            foreach (var go in EngineLoop.SceneObjects()) {
-                if (go.activeInHierarchy && go.tag == tag) list.Add(go);
-            }
-            return list.ToArray();
-        }
     }
 }

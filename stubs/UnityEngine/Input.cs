@@ -61,20 +61,12 @@ namespace UnityEngine {
 
         public static int touchCount { get { return current.Length; } }
         public static Touch[] touches { get { return (Touch[])current.Clone(); } }
-        public static bool multiTouchEnabled { get; set; }
 
         public static Touch GetTouch(int index) { return current[index]; }
 
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
         public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool anyKeyDown { get { return keysDown.Count > 0 || (current.Length > 0 && current[0].phase == TouchPhase.Began); } }
 
-        // The mouse mirrors the one finger.
-        public static Vector3 mousePosition { get { return lastFedPosition; } }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && current.Length > 0 && current[0].phase == TouchPhase.Began; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && current.Length > 0 && current[0].phase == TouchPhase.Ended; }
-        public static bool GetMouseButton(int button) { return button == 0 && current.Length > 0 && current[0].phase != TouchPhase.Ended; }
     }
 
     public enum KeyCode {

@@ -17,7 +17,6 @@ namespace UnityEngine {
             set { objectName = value ?? ""; }
         }
 
-        public int GetInstanceID() { return instanceId; }
 
         static bool IsNull(Object o) { return (object)o == null || o.destroyed; }
 
@@ -67,7 +66,6 @@ namespace UnityEngine {
 
         public static void Destroy(Object obj, float t) { EngineLoop.ScheduleDestroy(obj, t); }
 
-        public static void DestroyImmediate(Object obj) { EngineLoop.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target) {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;

@@ -16,7 +16,6 @@ namespace UnityEngine {
 
     public class Collider : Component {
         [SerializeField] internal bool m_Enabled = true;
-        public bool isTrigger;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 
@@ -85,7 +84,6 @@ namespace UnityEngine {
     public static class Physics {
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
 
         // Hits sorted by distance (ties in creation order).
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {

@@ -77,11 +77,8 @@ namespace UnityEngine {
             set { transform.position = new Vector3(value.x, value.y, transform.position.z); }
         }
 
-        public void MovePosition(Vector2 p) { position = p; }
         public void Sleep() { sleeping = true; }
         public void WakeUp() { sleeping = false; }
-        public bool IsSleeping() { return sleeping; }
-        public bool IsAwake() { return !sleeping; }
     }
 
     public struct ContactPoint2D {
@@ -101,7 +98,6 @@ namespace UnityEngine {
         public Transform transform { get; internal set; }
         public GameObject gameObject { get; internal set; }
         public ContactPoint2D[] contacts { get; internal set; }
-        public Vector2 relativeVelocity { get { return Vector2.zero; } }
         public bool enabled { get { return true; } }
     }
 

@@ -49,7 +49,6 @@ namespace UnityEngine {
         }
 
         public static void SetInt(string key, int value) { Forget(key); ints[key] = value; }
-        public static void SetFloat(string key, float value) { Forget(key); floats[key] = value; }
         public static void SetString(string key, string value) { Forget(key); strings[key] = value ?? ""; }
 
         public static int GetInt(string key, int defaultValue = 0) {
@@ -57,18 +56,12 @@ namespace UnityEngine {
             return ints.TryGetValue(key, out v) ? v : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f) {
-            float v;
-            return floats.TryGetValue(key, out v) ? v : defaultValue;
-        }
 
         public static string GetString(string key, string defaultValue = "") {
             string v;
             return strings.TryGetValue(key, out v) ? v : defaultValue;
         }
 
-        public static bool HasKey(string key) { return ints.ContainsKey(key) || floats.ContainsKey(key) || strings.ContainsKey(key); }
-        public static void DeleteKey(string key) { Forget(key); }
 
         public static void DeleteAll() {
             ints.Clear();

@@ -42,11 +42,5 @@ namespace UnityEngine {
             return min - (int)(Next() % (uint)(min - max));
         }
 
-        public static Vector2 insideUnitCircle {
-            get {
-                float angle = value * Mathf.PI * 2f, r = (float)Math.Sqrt(value);
-                return new Vector2((float)Math.Cos(angle) * r, (float)Math.Sin(angle) * r);
-            }
-        }
     }
 }

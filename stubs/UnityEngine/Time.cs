@@ -9,11 +9,8 @@ namespace UnityEngine {
         public static float deltaTime { get { return EngineLoop.inFixed ? fixedStep : EngineLoop.deltaTime; } }
         public static float unscaledDeltaTime { get { return EngineLoop.unscaledDeltaTime; } }
         public static float unscaledTime { get { return (float)EngineLoop.unscaledTime; } }
-        public static float smoothDeltaTime { get { return EngineLoop.deltaTime; } }
         public static float fixedTime { get { return (float)EngineLoop.fixedTime; } }
         public static float fixedDeltaTime { get { return fixedStep; } set { fixedStep = value; } }
-        public static float realtimeSinceStartup { get { return (float)EngineLoop.unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(EngineLoop.time - EngineLoop.levelLoadTime); } }
         public static int frameCount { get { return EngineLoop.frameCount; } }
 
         public static float timeScale {

@@ -18,10 +18,6 @@ namespace UnityEngine {
         public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
 
-        public Vector3 localEulerAngles {
-            get { return localRot.eulerAngles; }
-            set { localRot = Quaternion.Euler(value); }
-        }
 
         public Vector3 position {
             get { return (object)parentTransform == null ? localPos : parentTransform.TransformPoint(localPos); }
@@ -61,7 +57,6 @@ namespace UnityEngine {
         public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public Vector3 TransformVector(Vector3 v) {
             Vector3 w = localRot * Vector3.Scale(localScl, v);
@@ -123,7 +118,6 @@ namespace UnityEngine {
             newParent.children.Add(this);
         }
 
-        public int childCount { get { return children.Count; } }
 
         public Transform GetChild(int index) { return children[index]; }
 
@@ -146,26 +140,9 @@ namespace UnityEngine {
 
         public Transform FindChild(string name) { return Find(name); }
 
-        public bool IsChildOf(Transform other) {
-            for (var t = this; (object)t != null; t = t.parentTransform) {
-                if (ReferenceEquals(t, other)) return true;
-            }
-            return false;
-        }
 
-        public int GetSiblingIndex() {
-            return (object)parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-        }
 
-        public void SetSiblingIndex(int index) {
-            if ((object)parentTransform == null) return;
-            var list = parentTransform.children;
-            list.Remove(this);
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
-        }
 
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 

@@ -108,16 +108,11 @@ namespace UnityEngine {
         }
 
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-        public static float Magnitude(Vector3 v) { return v.magnitude; }
         public static Vector3 Normalize(Vector3 v) { return v.normalized; }
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) { return a + (b - a) * t; }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static Vector3 Reflect(Vector3 d, Vector3 n) { return d - 2f * Dot(d, n) * n; }
-        public static Vector3 Project(Vector3 v, Vector3 n) {
-            float s = Dot(n, n);
-            return s < 1e-15f ? zero : n * (Dot(v, n) / s);
-        }
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
         public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
 
@@ -126,9 +121,6 @@ namespace UnityEngine {
             return (float)Math.Acos(d) * Mathf.Rad2Deg;
         }
 
-        public static Vector3 ClampMagnitude(Vector3 v, float maxLength) {
-            return v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v;
-        }
 
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDelta) {
             Vector3 d = target - current;
