@@ -9,15 +9,19 @@ public class TweenColor : UITweener {
     UIWidget mWidget;
     Color mValue = Color.white;
 
-    public Color value {
+    UIWidget widget {
         get {
             if (mWidget == null) mWidget = GetComponent<UIWidget>();
-            return mWidget != null ? mWidget.color : mValue;
+            return mWidget;
         }
+    }
+
+    public Color value {
+        get { UIWidget w = widget; return w != null ? w.color : mValue; }
         set {
             mValue = value;
-            if (mWidget == null) mWidget = GetComponent<UIWidget>();
-            if (mWidget != null) mWidget.color = value;
+            UIWidget w = widget;
+            if (w != null) w.color = value;
         }
     }
 

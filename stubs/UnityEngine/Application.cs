@@ -26,7 +26,6 @@ namespace UnityEngine {
         public static string persistentDataPath { get { return dataFolder; } }
         public static string loadedLevelName { get; internal set; } = "";
         public static int loadedLevel { get; internal set; } = -1;
-        public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
         // Read from the GAME_INTERNET environment variable at each call.
@@ -58,7 +57,6 @@ namespace UnityEngine {
     }
 
     public class AsyncOperation : YieldInstruction {
-        public float progress { get { return 1f; } }
     }
 
     public static class Resources {

@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.Camera: an orthographic camera mapping screen pixels to world points
 // (world = camera position + (screen - screen centre) * 2 * orthographicSize / Screen.height);
 // there is no renderer.
-using System.Collections.Generic;
-
 namespace UnityEngine {
     public class Camera : Behaviour {
         public bool orthographic = true;
@@ -11,27 +9,6 @@ namespace UnityEngine {
         public float farClipPlane = 1000f;
         public int cullingMask = -1;
         public float depth;
-
-        // The first enabled camera on an active object tagged "MainCamera".
-        public static Camera main {
-            get {
-                foreach (var c in allCameras) {
-                    if (c.gameObject.CompareTag("MainCamera")) return c;
-                }
-                return null;
-            }
-        }
-
-        public static Camera[] allCameras {
-            get {
-                var list = new List<Camera>();
-                foreach (var o in FindObjectsOfType<Camera>()) {
-                    if (o.enabled) list.Add(o);
-                }
-                return list.ToArray();
-            }
-        }
-
 
         public float aspect { get { return Screen.height > 0 ? Screen.width / (float)Screen.height : 1f; } }
 
@@ -55,13 +32,10 @@ namespace UnityEngine {
             return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
         }
 
-
-
         // The ray starts at the world point under the screen point, at the camera's depth, and
         // looks along the camera's forward axis (+z unrotated).
         public Ray ScreenPointToRay(Vector3 position) {
             return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), transform.forward);
         }
-
     }
 }

@@ -19,7 +19,6 @@ namespace UnityEngine {
             set { go.tag = value; }
         }
 
-        public bool CompareTag(string t) { return go.tag == t; }
 
         // Old API: a component's `active` is its object's.
         public bool active {
@@ -37,9 +36,6 @@ namespace UnityEngine {
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return go.GetComponentsInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
-        public Component GetComponentInParent(Type type) { return go.GetComponentInParent(type); }
-        public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return go.GetComponentsInParent<T>(includeInactive); }
 
         // Old shortcut properties.
         public Collider collider { get { return go.collider; } }
@@ -52,8 +48,6 @@ namespace UnityEngine {
         public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
         public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessageUpwards(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component {

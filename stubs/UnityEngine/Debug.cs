@@ -16,7 +16,5 @@ namespace UnityEngine {
         public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
         public static void LogError(object message, Object context) { Write("Error: ", message); }
-        public static void LogException(Exception exception) { Write("Error: ", exception.GetType().Name + ": " + exception.Message); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
     }
 }

@@ -123,7 +123,6 @@ namespace UnityEngine {
         // Live scene objects (not destroyed, not assets) in creation order.
         internal static GameObject[] SceneObjects() { return objects.Where(g => g.IsLive).ToArray(); }
 
-        internal static bool HasScene(string name) { return scenes.ContainsKey(name); }
 
         internal static void RequestLoad(string name) { pendingLevel = name; }
 

@@ -57,7 +57,6 @@ namespace UnityEngine {
             if (was != activeInHierarchy) EngineLoop.SyncSubtree(this);
         }
 
-        public bool CompareTag(string t) { return tag == t; }
 
         // ---- Components ----
         public Component AddComponent(Type type) {
@@ -135,26 +134,6 @@ namespace UnityEngine {
             foreach (var child in go.tr.children) CollectInChildren(child.go, type, includeInactive, list);
         }
 
-        public Component GetComponentInParent(Type type) {
-            for (var t = tr; (object)t != null; t = t.parentTransform) {
-                if (!t.go.activeInHierarchy) continue;
-                var c = t.go.GetComponent(type);
-                if ((object)c != null) return c;
-            }
-            return null;
-        }
-
-        public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) {
-            var list = new List<Component>();
-            for (var t = tr; (object)t != null; t = t.parentTransform) {
-                if (!includeInactive && !t.go.activeInHierarchy) continue;
-                list.AddRange(t.go.GetComponents(typeof(T)));
-            }
-            return Cast<T>(list.ToArray());
-        }
-
         static T[] Cast<T>(Component[] all) {
             var result = new T[all.Length];
             for (int i = 0; i < all.Length; i++) result[i] = (T)(object)all[i];
@@ -188,33 +167,6 @@ namespace UnityEngine {
             }
         }
 
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-            bool received = false;
-            for (var t = tr; (object)t != null; t = t.parentTransform) {
-                received |= EngineLoop.Messages.Send(t.go, methodName, value);
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver) {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-            bool received = Broadcast(this, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver) {
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) {
-            BroadcastMessage(methodName, null, options);
-        }
-
-        static bool Broadcast(GameObject go, string methodName, object parameter) {
-            if (!go.activeInHierarchy) return false;
-            bool received = EngineLoop.Messages.Send(go, methodName, parameter);
-            foreach (var child in go.tr.children.ToArray()) received |= Broadcast(child.go, methodName, parameter);
-            return received;
-        }
 
         // ---- Finding ----
         public static GameObject Find(string name) {

@@ -60,12 +60,10 @@ namespace UnityEngine {
         }
 
         public static int touchCount { get { return current.Length; } }
-        public static Touch[] touches { get { return (Touch[])current.Clone(); } }
 
         public static Touch GetTouch(int index) { return current[index]; }
 
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
 
     }
 

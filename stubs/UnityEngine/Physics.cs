@@ -1,5 +1,5 @@
 // Stand-in for the engine's 3D physics queries: Collider, BoxCollider (box in local space, moved,
-// rotated and scaled by its transform) and Physics.RaycastAll/Raycast against the active, enabled
+// rotated and scaled by its transform) and Physics.RaycastAll against the active, enabled
 // box colliders of the scene.
 using System;
 using System.Collections.Generic;
@@ -27,11 +27,6 @@ namespace UnityEngine {
         internal virtual bool RaycastShape(Ray ray, float maxDistance, out RaycastHit hit) {
             hit = new RaycastHit();
             return false;
-        }
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
-            hitInfo = new RaycastHit();
-            return Simulated && RaycastShape(ray, maxDistance, out hitInfo);
         }
     }
 
@@ -83,7 +78,6 @@ namespace UnityEngine {
 
     public static class Physics {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         // Hits sorted by distance (ties in creation order).
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
@@ -95,20 +89,6 @@ namespace UnityEngine {
                 }
             }
             return hits.OrderBy(h => h.distance).ToArray();
-        }
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
-            return RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
-            var hits = RaycastAll(ray, maxDistance, layerMask);
-            hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
-            return hits.Length > 0;
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
-            return RaycastAll(ray, maxDistance, layerMask).Length > 0;
         }
     }
 }

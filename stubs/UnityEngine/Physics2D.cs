@@ -37,10 +37,6 @@ namespace UnityEngine {
         }
 
         internal virtual Vector2 HalfExtents { get { return Vector2.zero; } }
-
-        public bool OverlapPoint(Vector2 point) {
-            return Simulated && Physics2D.Contains(this, point);
-        }
     }
 
     public class CircleCollider2D : Collider2D {
@@ -123,7 +119,6 @@ namespace UnityEngine {
 
     public static class Physics2D {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         class Contact {
             public Collider2D a, b;
@@ -293,18 +288,6 @@ namespace UnityEngine {
                 hits.Add(new RaycastHit2D { collider = col, point = origin + dir * t, normal = normal, distance = t, fraction = t });
             }
             return hits.OrderBy(h => h.distance).ToArray();
-        }
-
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
-            var hits = RaycastAll(origin, direction, distance, layerMask);
-            return hits.Length > 0 ? hits[0] : new RaycastHit2D();
-        }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) {
-            foreach (var col in LiveColliders()) {
-                if ((layerMask & (1 << col.go.layer)) != 0 && Contains(col, point)) return col;
-            }
-            return null;
         }
 
         static bool RayShape(Collider2D col, Vector2 o, Vector2 dir, out float t, out Vector2 normal) {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Quaternion: a rotation, with Unity's Euler order (z, then x, then y),
-// products with rotations and vectors, Inverse, AngleAxis and Slerp.
+// products with rotations and vectors, and Inverse.
 using System;
 using System.Globalization;
 
@@ -46,13 +46,6 @@ namespace UnityEngine {
             return (float)d;
         }
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis) {
-            Vector3 n = axis.normalized;
-            double h = angle * Mathf.Deg2Rad * 0.5;
-            float s = (float)Math.Sin(h);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(h));
-        }
-
         public static Quaternion Inverse(Quaternion q) {
             float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
             if (n <= 0) return identity;
@@ -60,39 +53,6 @@ namespace UnityEngine {
         }
 
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
-
-        public static float Angle(Quaternion a, Quaternion b) {
-            float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return d > 0.999999f ? 0f : (float)(Math.Acos(d) * 2.0 * Mathf.Rad2Deg);
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t) {
-            float d = Dot(a, b);
-            if (d < 0) {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-                d = -d;
-            }
-            double wa, wb;
-            if (d > 0.9995f) {
-                wa = 1 - t;
-                wb = t;
-            } else {
-                double th = Math.Acos(d), s = Math.Sin(th);
-                wa = Math.Sin((1 - t) * th) / s;
-                wb = Math.Sin(t * th) / s;
-            }
-            var q = new Quaternion((float)(a.x * wa + b.x * wb), (float)(a.y * wa + b.y * wb), (float)(a.z * wa + b.z * wb), (float)(a.w * wa + b.w * wb));
-            return Normalize(q);
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return Slerp(a, b, t); }
-
-        static Quaternion Normalize(Quaternion q) {
-            float n = (float)Math.Sqrt(Dot(q, q));
-            return n > 0 ? new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n) : identity;
-        }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) {
             return new Quaternion(

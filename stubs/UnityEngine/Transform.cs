@@ -146,7 +146,5 @@ namespace UnityEngine {
 
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
-        public void Translate(Vector3 translation) { position += rotation * translation; }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
     }
 }
