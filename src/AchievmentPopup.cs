@@ -57,7 +57,8 @@ public class AchievmentPopup : MonoBehaviour
 
     private void HideAchieveMessage()
     {
-        // A positive value starts the hide countdown in FixedUpdate, and a value of -1 means idle.
+        // A positive value starts the hide countdown in FixedUpdate (500 ms), and a value of -1
+        // means idle.
         _lastTimeHided = 500;
     }
 
@@ -66,9 +67,8 @@ public class AchievmentPopup : MonoBehaviour
         if (_lastTimeHided <= 0)
             return;
 
-        // Subtracts the total time since start, not the step length, so the countdown speed
-        // depends on how long the game has run.
-        _lastTimeHided -= Time.fixedTime;
+        // Subtracts the step length in milliseconds.
+        _lastTimeHided -= Time.fixedDeltaTime * 1000f;
 
         if (_lastTimeHided > 0)
             return;

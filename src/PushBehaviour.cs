@@ -10,13 +10,14 @@ public class PushBehaviour : MonoBehaviour
     public Transform button;
     public UILabel label;
 
-
+    // Kept so that OnDestroy can take it off the static event.
+    EventHandler<ParsePushNotificationEventArgs> _pushReceived;
 
 	// Use this for initialization
 	void Awake () 
 	{
 
-        ParsePush.ParsePushNotificationReceived += (sender, args) => 
+        ParsePush.ParsePushNotificationReceived += _pushReceived = (sender, args) => 
         {
             var helper = new AndroidJavaClass("com.parse.ParsePushUnityHelper");
             
@@ -67,6 +68,11 @@ public class PushBehaviour : MonoBehaviour
         PlayerPrefs.Save();
         Core.App.Instance.CurrentUserProfile.CountOfStarts = countOfStarts;
 	}
+
+    void OnDestroy()
+    {
+        ParsePush.ParsePushNotificationReceived -= _pushReceived;
+    }
 
 
     public void SendPush()

@@ -78,6 +78,7 @@ namespace Game.Tests {
 
         [Fact]
         public void EnemiesBounceOffTheWallsAndTheRedOneChasesTheHero() {
+            using (var log = new LogCapture())
             using (var run = new GameRun()) {
                 run.StartBattle();
                 CatchCoin(run);
@@ -106,6 +107,24 @@ namespace Game.Tests {
                 }
                 Assert.True(bounced);
                 Assert.True(chased);
+                Assert.DoesNotContain("Exception", log.Text);
+            }
+        }
+
+        [Fact]
+        public void AnEnemyWhoseHealthFallsToZeroDiesAndIsRemoved() {
+            using (var run = new GameRun()) {
+                run.StartBattle();
+                CatchCoin(run);
+                run.Do("seconds 3.5");
+                Entity enemy = Enemies.First();
+                var died = new List<Entity>();
+                Battle.EntityManager.onEntityDied += died.Add;
+                enemy.RoleAbility.Health -= 1000f;
+                run.Do("frames 2");
+                Assert.Equal(new[] { enemy }, died);
+                Assert.DoesNotContain(enemy, Enemies);
+                Assert.True(enemy == null);
             }
         }
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using Game.Abilities;
+using Game.Entities;
 using Store;
 using UnityEngine;
 using Xunit;
@@ -88,6 +89,33 @@ namespace Game.Tests {
                 Battle.Player.Score += 50;
                 run.Do("frames 1");
                 Assert.Equal("bg_space", GameRun.Find<UISprite>("Background").spriteName);
+
+                // A later pause puts back the background it found, not the one the first pause found.
+                run.Do("key escape\nseconds 1\nclick ResumeButton\nseconds 1");
+                Assert.Equal("bg_space", GameRun.Find<UISprite>("Background").spriteName);
+            }
+        }
+
+        [Fact]
+        public void WithTheSecondCoinACaughtCoinComesBackInAZoneWithoutTheHeroOrTheOtherCoin() {
+            using (var run = new GameRun()) {
+                run.StartBattle();
+                Battle.Player.Score += 50;
+                Battle.Player.Score += 50;
+                while (!GameRun.Shown("ScoreMultiplierBonus(Clone)")) {
+                    run.Do("frames 1");
+                }
+                run.MoveHeroTo(GameObject.Find("ScoreMultiplierBonus(Clone)").transform.position);
+                run.Do("frames 2");
+                var zones = Battle.Settings.spawnZones.Select(z => new Bounds(z.transform.position, z.size)).ToArray();
+                for (int i = 0; i < 8 && ActiveCoins() == 2; i++) {
+                    var coins = Battle.EntityManager.GetEntities().Where(e => e.GetAbility<CoinAbility>() != null).ToArray();
+                    Entity caught = coins[i % 2], other = coins[1 - i % 2];
+                    Vector3 otherPlace = other.transform.position;
+                    run.MoveHeroTo(caught.transform.position);
+                    Vector3 hero = Battle.Player.HeroEntity.Position, place = caught.transform.position;
+                    Assert.DoesNotContain(zones, z => z.Contains(place) && (z.Contains(hero) || z.Contains(otherPlace)));
+                }
             }
         }
 

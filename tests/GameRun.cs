@@ -99,4 +99,24 @@ namespace Game.Tests {
             }
         }
     }
+
+    /// <summary>
+    /// The log (standard output) while it is open.
+    /// </summary>
+    sealed class LogCapture : IDisposable {
+        readonly TextWriter _console = Console.Out;
+        readonly StringWriter _text = new StringWriter();
+
+        public LogCapture() {
+            Console.SetOut(_text);
+        }
+
+        public string Text {
+            get { return _text.ToString(); }
+        }
+
+        public void Dispose() {
+            Console.SetOut(_console);
+        }
+    }
 }

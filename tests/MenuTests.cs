@@ -135,6 +135,36 @@ namespace Game.Tests {
             }
         }
 
+        static int FramesShown(GameRun run, AchievmentTypes type) {
+            EngineLoop.Run(() => Profile.Achievments.Complete(type));
+            int frames = 0;
+            for (run.Do("frames 1"); GameRun.Shown("AchieveMessage") && frames < 5000; frames++) {
+                run.Do("frames 1");
+            }
+            return frames;
+        }
+
+        [Fact]
+        public void AnAchievementPopupStaysAsLongLateInTheGameAsEarly() {
+            using (var run = new GameRun()) {
+                run.Do("frames 300");
+                int early = FramesShown(run, AchievmentTypes.Play5Sessions);
+                run.Do("seconds 100");
+                Assert.InRange(FramesShown(run, AchievmentTypes.Collect44Coins), early - 1, early + 1);
+            }
+        }
+
+        [Fact]
+        public void ACounterAskedForTheValueItStartsFromShowsThatValue() {
+            using (var run = new GameRun()) {
+                UILabel label = new GameObject("Counter").AddComponent<UILabel>();
+                UICounterEffect counter = label.gameObject.AddComponent<UICounterEffect>();
+                EngineLoop.Run(() => counter.SetValue(7, 7, false));
+                run.Do("frames 2");
+                Assert.Equal("7", label.text);
+            }
+        }
+
         [Fact]
         public void TheProfileOutlivesAQuitAndResetProgressClearsIt() {
             using (var run = new GameRun()) {
@@ -214,19 +244,15 @@ namespace Game.Tests {
         public void ShareWritesTheScreenshotAsPngAndHandsItToTheShareIntent() {
             using (var run = new GameRun()) {
                 run.Do("frames 300");
-                TextWriter console = Console.Out;
-                var log = new StringWriter();
-                Console.SetOut(log);
-                try {
+                var log = new LogCapture();
+                using (log) {
                     run.Do("click ShareButton\nframes 2");
-                } finally {
-                    Console.SetOut(console);
                 }
                 string png = Directory.GetFiles(run.DataFolder, "*.png").Single();
                 Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(png).Take(4));
-                Assert.Contains("parse(\"file://" + png + "\")", log.ToString());
-                Assert.Contains("currentActivity.startActivity(android.content.Intent)", log.ToString());
-                Assert.Contains("[Analytics] ShareIt", log.ToString());
+                Assert.Contains("parse(\"file://" + png + "\")", log.Text);
+                Assert.Contains("currentActivity.startActivity(android.content.Intent)", log.Text);
+                Assert.Contains("[Analytics] ShareIt", log.Text);
             }
         }
     }

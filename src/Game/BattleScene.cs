@@ -697,19 +697,15 @@ namespace Game
 				List<Bounds> prefferedBonds = new List<Bounds>();
 				for(int i = 0; i < _spawnZonesBounds.Length; i++)
 				{
-					// With an excluded list, a zone is kept if at least one listed point lies
-					// outside it. Without the list, only zones that do not contain excludeZonePos
-					// are kept.
+					// With an excluded list, a zone is kept if none of the listed points lies in
+					// it. Without the list, only zones that do not contain excludeZonePos are
+					// kept.
 					if(excluded != null)
 					{
 						Bounds curBounds = _spawnZonesBounds[i];
-						foreach(Vector3 point in excluded)
+						if(excluded.TrueForAll(point => !curBounds.Contains(point)))
 						{
-							if(!curBounds.Contains(point))
-							{
-								prefferedBonds.Add(curBounds);
-								break;
-							}
+							prefferedBonds.Add(curBounds);
 						}
 					} else if(!_spawnZonesBounds[i].Contains(excludeZonePos))
 					{

@@ -107,9 +107,9 @@ namespace UI
 
         public void SetValue(Int32 from, Int32 to, Boolean forceSet)
         {
-            // Counts up only when rising to a nonzero value. Falling values, a zero target or
-            // forceSet write the final number at once.
-            if (!forceSet && from <= to && to != 0)
+            // Counts up only when rising to a nonzero value. Equal or falling values, a zero target
+            // or forceSet write the final number at once.
+            if (!forceSet && from < to && to != 0)
             {    
                 forceSet = true;
                 this._isProcess = true;

@@ -196,7 +196,9 @@ namespace UnityEngine {
                 otherRigidbody = receiver.attachedRigidbody,
                 transform = (object)orb != null ? orb.transform : other.transform,
                 gameObject = (object)orb != null ? orb.gameObject : other.gameObject,
-                contacts = new[] { new ContactPoint2D { point = point, normal = normal, collider = other, otherCollider = receiver } }
+                // As in the engine, an exit has no contact points.
+                contacts = message == "OnCollisionExit2D" ? new ContactPoint2D[0]
+                    : new[] { new ContactPoint2D { point = point, normal = normal, collider = other, otherCollider = receiver } }
             };
             SendTo(receiver.go, message, collision);
             var rrb = collision.otherRigidbody;

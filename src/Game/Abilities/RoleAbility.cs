@@ -126,7 +126,9 @@ namespace Game.Abilities {
             if (dying) {
                 return;
             }
-
+            if (health <= 0) {
+                Die();
+            }
         }
         #endregion
     }

@@ -107,13 +107,13 @@ namespace UI.Views
 
         void OnEnable()
         {
-            // Runs only on the first enable. The background saved here is the one every later
-            // OnDisable restores.
+            // The background shown when the pause opens is the one OnDisable restores. The rest
+            // runs only on the first enable.
+            this.BgName = BGChanger.instance.CurrentBG();
             if (_isAwaked)
                 return;
 
             _isAwaked = true;
-            this.BgName = BGChanger.instance.CurrentBG();
             ShowedImpl();
         }
 

@@ -40,7 +40,7 @@ namespace Game.AI.Behaviours {
         readonly Dictionary<Collider2D, ContactPoint2D> _enterCollisions = new Dictionary<Collider2D, ContactPoint2D>();
 
         void OnCollisionExit2D(Collision2D collision) {
-            Collider2D col = collision.contacts[ 0 ].collider;
+            Collider2D col = collision.collider;
             _enterCollisions.Remove( col );
         }
 
