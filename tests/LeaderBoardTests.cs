@@ -103,16 +103,12 @@ namespace Game.Tests {
                 Assert.False(FB.IsLoggedIn);
 
                 // Add friend logs in first, then invites through the Facebook stand-in.
-                var output = new StringWriter();
-                TextWriter console = Console.Out;
-                Console.SetOut(output);
-                try {
+                var log = new LogCapture();
+                using (log) {
                     run.Do("click AddFriendButton\nseconds 1");
-                } finally {
-                    Console.SetOut(console);
                 }
                 Assert.True(FB.IsLoggedIn);
-                Assert.Contains("[FB] app request", output.ToString());
+                Assert.Contains("[FB] app request", log.Text);
             }
         }
 
@@ -150,6 +146,90 @@ namespace Game.Tests {
                 Assert.Equal("Gert", inside[0].Name);
                 // Rows 10 on, counted with the newcomer on top: Karl, Frank, Lena, then the player.
                 Assert.Equal(new[] { "Karl", "Frank", "Lena" }, beyond.Take(3).Select(r => r.Name));
+            }
+        }
+
+        [Fact]
+        public void FriendRanksComeInRankOrderAndFriendsWhoNeverPlayedStillGetAnAnswer() {
+            using (var run = new GameRun(Seed)) {
+                run.StartBattle();
+                run.Do("key escape\nseconds 1\nclick PauseLeaderBoardButton\nseconds 2");
+                List<UserRank> friends = null, strangers = null;
+                EngineLoop.Run(() => LeaderBoardManager.Instance.GetUserRanks(new List<long> { 1001, 1004, 1007, 1009 }, 0, 4, (list, code) => friends = list));
+                run.Do("seconds 1");
+                Assert.Equal(new[] { "Gert", "Alice", "Ines", "Dave" }, friends.Select(r => r.Name));
+                Assert.Equal(new[] { 1, 2, 3, 4 }, friends.Select(r => r.Rank));
+
+                EngineLoop.Run(() => LeaderBoardManager.Instance.GetUserRanks(new List<long> { 5555 }, 0, 1, (list, code) => strangers = list));
+                run.Do("seconds 1");
+                Assert.NotNull(strangers);
+                Assert.DoesNotContain(strangers, r => r.FacebookId == 5555);
+            }
+
+            // On the friends tab, a friend who never played leaves out a row and repeats none.
+            using (var run = new GameRun(folder => {
+                Seed(folder);
+                File.WriteAllText(Path.Combine(folder, "facebook_user.json"), "{\"id\":\"2000\",\"token\":\"t\",\"name\":\"Me\",\"friends\":[\"1001\",\"5555\"]}");
+            })) {
+                run.StartBattle();
+                run.Do("key escape\nseconds 1\nclick PauseLeaderBoardButton\nseconds 2\nclick FacebookButton\nseconds 2\nclick FriendsTab\nseconds 2");
+                Assert.Equal(new[] { "Alice", "Me" }, Rows("Name"));
+            }
+        }
+
+        // Asked without a window, the global ranks start 100 rows above the count of those with
+        // the player's best or more who played after the player; near the top, from the first row.
+        [Fact]
+        public void GlobalRanksWithoutAWindowStartAHundredRowsAboveThePlayersPlace() {
+            using (var run = new GameRun(Seed)) {
+                run.StartBattle();
+                run.Do("key escape\nseconds 1\nclick PauseLeaderBoardButton\nseconds 2\nclick FacebookButton\nseconds 2");
+                List<UserRank> top = null, around = null;
+                EngineLoop.Run(() => LeaderBoardManager.Instance.GetGlobalUserRanks((list, code) => top = list));
+                run.Do("seconds 1");
+                Assert.Equal("Gert", top[0].Name);
+
+                // 150 players with better scores play after the player.
+                string path = Path.Combine(run.DataFolder, "parse_users.json");
+                var users = JsonSerializer.Deserialize<List<Dictionary<string, object>>>(File.ReadAllText(path));
+                string later = DateTime.UtcNow.AddMinutes(5).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
+                for (int i = 0; i < 150; i++) {
+                    users.Add(new Dictionary<string, object> { { "objectId", "later" + i }, { "username", "later" + i }, { "name", "Later " + i },
+                        { "score", 1000 + i }, { "updatedAt", later } });
+                }
+                File.WriteAllText(path, JsonSerializer.Serialize(users));
+                EngineLoop.Run(() => LeaderBoardManager.Instance.GetGlobalUserRanks((list, code) => around = list));
+                run.Do("seconds 1");
+                Assert.Equal("Later 98", around[0].Name);
+            }
+        }
+
+        [Fact]
+        public void TheTempUsersPasswordIsASecretKeptInTheProfileAndAnOldProfilesIsReplaced() {
+            using (var run = new GameRun()) {
+                run.Do("frames 10");
+                string login = Core.App.Instance.CurrentUserProfile.TempUserLogin;
+                string password = Core.App.Instance.CurrentUserProfile.TempUserPassword;
+                Assert.False(string.IsNullOrEmpty(password));
+                Assert.NotEqual(login, password);
+                Assert.True(Parse.ParseUser.LogInAsync(login, login).IsFaulted);
+
+                // A profile saved before it kept a password: the account's password is the login.
+                Core.App.Instance.CurrentUserProfile.TempUserPassword = null;
+                Core.App.Instance.SaveUserProfile();
+                Parse.ParseUser.LogInAsync(login, password).Result.Password = login;
+                Parse.ParseUser.CurrentUser.SaveAsync().Wait();
+                run.Start();
+                run.Do("frames 10");
+                Assert.Equal(login, Parse.ParseUser.CurrentUser.Username);
+                password = Core.App.Instance.CurrentUserProfile.TempUserPassword;
+                Assert.NotEqual(login, password);
+                Assert.True(Parse.ParseUser.LogInAsync(login, login).IsFaulted);
+
+                run.Start();
+                run.Do("frames 10");
+                Assert.Equal(password, Core.App.Instance.CurrentUserProfile.TempUserPassword);
+                Assert.Equal(login, Parse.ParseUser.CurrentUser.Username);
             }
         }
 

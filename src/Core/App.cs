@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Security.Cryptography;
 using System.Xml.Serialization;
 using Game.UI;
 using Parse;
@@ -86,6 +87,7 @@ namespace Core {
             }
             CurrentUserProfile = new UserProfile();
             CurrentUserProfile.TempUserLogin = UnityEngine.Random.Range(100000000, 999999999).ToString();
+            CurrentUserProfile.TempUserPassword = NewPassword();
             CurrentUserProfile.Name = CurrentUserProfile.TempUserLogin;
             CurrentUserProfile.Country = RegionInfo.CurrentRegion.TwoLetterISORegionName;
             SaveUserProfile();
@@ -101,20 +103,27 @@ namespace Core {
         }
 
         /// <summary>
-        /// The leaderboard queries run as the Parse user named by TempUserLogin, its password the
-        /// same: signed up with a new profile, logged in afterwards.
+        /// The leaderboard queries run as the Parse user named by TempUserLogin, with the secret
+        /// password kept in the profile: signed up with a new profile, logged in afterwards. A
+        /// profile saved before it kept a password logs in with the old one, the login; the
+        /// profile keeps a new secret one once the server has it.
         /// </summary>
         private void LogInTempUser(bool signUp) {
             string login = CurrentUserProfile.TempUserLogin;
+            string password = CurrentUserProfile.TempUserPassword;
+            string secret = password ?? NewPassword();
             if (!signUp) {
-                ParseUser.LogInAsync(login, login).ContinueWith(t => {
+                ParseUser.LogInAsync(login, password ?? login).ContinueWith(t => {
                     if (t.IsFaulted) {
                         LogInTempUser(true);
+                    } else if (password == null) {
+                        t.Result.Password = secret;
+                        t.Result.SaveAsync().ContinueWith(s => KeepPassword(s, secret));
                     }
                 });
                 return;
             }
-            var user = new ParseUser { Username = login, Password = login };
+            var user = new ParseUser { Username = login, Password = secret };
             user["name"] = CurrentUserProfile.Name;
             user["country"] = CurrentUserProfile.Country;
             user["score"] = CurrentUserProfile.MaxScore;
@@ -122,7 +131,19 @@ namespace Core {
                 if (t.IsFaulted) {
                     Debug.LogError("Parse sign-up failed: " + t.Exception.InnerException.Message);
                 }
+                KeepPassword(t, secret);
             });
+        }
+
+        private void KeepPassword(System.Threading.Tasks.Task stored, string secret) {
+            if (!stored.IsFaulted && CurrentUserProfile.TempUserPassword != secret) {
+                CurrentUserProfile.TempUserPassword = secret;
+                SaveUserProfile();
+            }
+        }
+
+        private static string NewPassword() {
+            return Convert.ToBase64String(RandomNumberGenerator.GetBytes(24));
         }
     }
 }

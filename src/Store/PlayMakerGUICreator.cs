@@ -265,6 +265,7 @@ namespace Store
 		[System.Xml.Serialization.XmlElement("Country")]	public string Country;
 		[System.Xml.Serialization.XmlElement("Name")]		public string Name;
 		[System.Xml.Serialization.XmlElement("TempUserLogin")]public string TempUserLogin;
+		[System.Xml.Serialization.XmlElement("TempUserPassword")]public string TempUserPassword;
 
 		[System.Xml.Serialization.XmlElement("Achievments")]public Achievments Achievments;
 
@@ -284,6 +285,7 @@ namespace Store
 			GameStatistic = new Store.Statistics.GameStatistic();
 		}
 
+		[System.Xml.Serialization.XmlIgnore]
 		public int MaxScore
 		{
 			get { return _maxScore; }

@@ -6,6 +6,7 @@ namespace Parse {
         public enum ErrorCode {
             OtherCause = -1,
             ObjectNotFound = 101,
+            InvalidQuery = 102,
             MissingObjectId = 104,
             UsernameMissing = 200,
             PasswordMissing = 201,

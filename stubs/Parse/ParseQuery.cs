@@ -63,9 +63,12 @@ namespace Parse {
             return new ParseQuery<T>(list, order, skip, limit);
         }
 
+        // Like the real service, a negative skip is refused.
         public Task<IEnumerable<T>> FindAsync() {
             try {
-                var found = Sorted(ParseServer.Users().Where(Matches)).Skip(Math.Max(0, skip)).Take(limit);
+                if (skip < 0)
+                    throw new ParseException(ParseException.ErrorCode.InvalidQuery, "Invalid skip: " + skip);
+                var found = Sorted(ParseServer.Users().Where(Matches)).Skip(skip).Take(limit);
                 IEnumerable<T> result = found.Select(u => (T)(ParseObject)ParseUser.FromStored(u)).ToList();
                 return Task.FromResult(result);
             } catch (Exception e) {

@@ -157,10 +157,8 @@ namespace Parse {
         // A field of a stored user as queries see it; the built-in dates come back as DateTime.
         internal static object Field(Dictionary<string, object> user, string key) {
             switch (key) {
-                case "UpdatedAt":
                 case "updatedAt":
                     return ParseDate(Get(user, "updatedAt"));
-                case "CreatedAt":
                 case "createdAt":
                     return ParseDate(Get(user, "createdAt"));
                 case "password":

@@ -173,7 +173,8 @@ namespace Game.LeaderBoard
 						                                    {
 						                                        lock(_friendsCache)
 						                                        {
-						                                            _friendsCache = list.ToList();
+						                                            _friendsCache.Clear();
+						                                            _friendsCache.AddRange(list);
 						                                        }
 						                                        UpdateRanksCacheWithLocalMe(ref list, false, start, false);
 						                                        AddToGetResults(list, ResponseCode.Success, getItemsCallback);
@@ -217,10 +218,10 @@ namespace Game.LeaderBoard
 						response.Add(RetrieveUserRankData(parseUser));
 					});
 					
-					response = response.OrderByDescending(r => r.Score).ToList();
+					response = response.OrderByDescending(r => r.Score).ThenByDescending(r => r.UpdatedTime.Ticks).ToList();
 					
 					
-					int topScore = response.First().Score;
+					int topScore = response.Select(r => r.Score).FirstOrDefault();
 					ParseUser.Query
 						.WhereNotEqualTo("fbLogged", true)
 						.WhereGreaterThan("score", topScore)
@@ -228,11 +229,13 @@ namespace Game.LeaderBoard
 					{
 						if (t1.IsFaulted || t1.IsCanceled)
 						{
-							// the count operation failed.
-							foreach (var e in t1.Exception.InnerExceptions)
-							{
-								Debug.LogError("Error: " + e.Message);
-							}
+							// the count operation failed or was cancelled.
+							if (t1.IsFaulted)
+								foreach (var e in t1.Exception.InnerExceptions)
+								{
+									Debug.LogError("Error: " + e.Message);
+								}
+							getItemsCallback(new List<UserRank>(), ResponseCode.Fail);
 						}
 						else
 						{
@@ -241,7 +244,7 @@ namespace Game.LeaderBoard
 							{
 								response[i].Rank = countLess + i + 1;
 							}
-							response = response.OrderBy(r => r.Score).ThenByDescending(r => r.UpdatedTime.Ticks).ToList(); // if same score
+							response = response.OrderByDescending(r => r.Score).ThenByDescending(r => r.UpdatedTime.Ticks).ToList(); // if same score
 							
 							getItemsCallback(response, ResponseCode.Success);
 						}
@@ -273,12 +276,17 @@ namespace Game.LeaderBoard
 				int currentScore = GetStorageScore();
 				var queryCount = ParseUser.Query
 					.WhereGreaterThanOrEqualTo("score", currentScore)
-					.WhereGreaterThan("UpdatedAt", pUser.UpdatedAt);
+					.WhereGreaterThan("updatedAt", pUser.UpdatedAt);
 				
 				queryCount.CountAsync().ContinueWith((t) =>
 				                                     {
+					if (t.IsFaulted || t.IsCanceled)
+					{
+						getItemsCallback(response, ResponseCode.Fail);
+						return;
+					}
 					int realOffset = t.Result + 1;
-					GetGlobalUserRanks(realOffset - 100, realOffset + 100, getItemsCallback);
+					GetGlobalUserRanks(Math.Max(0, realOffset - 100), realOffset + 100, getItemsCallback);
 				});
 			}
 			catch(Exception ex)
@@ -323,16 +331,15 @@ namespace Game.LeaderBoard
 
 					InternalGetGlobalUserRanks(newStart, newEnd, (list, code) =>
 					                                             {
-						_globalsCacheSize = list.Count == newEnd - newStart ? -1 : list.Count;
-						
 						lock(_globalsCache)
 						{
-							_globalsCache = list.ToList();
+							_globalsCacheSize = list.Count == newEnd - newStart ? -1 : list.Count;
+							_globalsCache.Clear();
+							_globalsCache.AddRange(list);
+							_globalsCacheOffset = newStart;
 						}
 						
 						UpdateRanksCacheWithLocalMe(ref list, _globalsCacheSize > 0, newStart, showMe);
-
-						_globalsCacheOffset = newStart;
 
                         AddToGetResults(list.Skip(start-newStart).Take(end-start).ToList(), ResponseCode.Success, getItemsCallback);
 					}, showMe);
@@ -362,14 +369,19 @@ namespace Game.LeaderBoard
 				int currentScore = GetStorageScore();
 				var queryCount = ParseUser.Query
 					.WhereGreaterThanOrEqualTo("score", currentScore)
-					.WhereGreaterThan("UpdatedAt", pUser.UpdatedAt);
+					.WhereGreaterThan("updatedAt", pUser.UpdatedAt);
 				
 				
 				
 				queryCount.CountAsync().ContinueWith((t) =>
 				                                     {
+					if (t.IsFaulted || t.IsCanceled)
+					{
+						getItemsCallback(response, ResponseCode.Fail);
+						return;
+					}
 					int realOffset = t.Result + 1;
-					GetLocalUserRanks(realOffset - 100, realOffset + 100, getItemsCallback);
+					GetLocalUserRanks(Math.Max(0, realOffset - 100), realOffset + 100, getItemsCallback);
 
 				});
 			}
@@ -413,16 +425,15 @@ namespace Game.LeaderBoard
 					
 					InternalGetLocalUserRanks(newStart, newEnd, (list, code) =>
 					                                             {
-						_localsCacheSize = list.Count == newEnd - newStart ? -1 : list.Count;
-						
 						lock(_localsCache)
 						{
-							_localsCache = list.ToList();
+							_localsCacheSize = list.Count == newEnd - newStart ? -1 : list.Count;
+							_localsCache.Clear();
+							_localsCache.AddRange(list);
+							_localsCacheOffset = newStart;
 						}
 						
 						UpdateRanksCacheWithLocalMe(ref list, _localsCacheSize > 0, start, false);
-						
-						_localsCacheOffset = newStart;
 						
 						AddToGetResults(list.Skip(start-newStart).Take(end-start).ToList(), ResponseCode.Success, getItemsCallback);
 					});
@@ -545,7 +556,7 @@ namespace Game.LeaderBoard
 
 					List<UserRank> response = new List<UserRank>();
 				ParseQuery<ParseUser> query = null;
-				if (ParseUser.CurrentUser != null && ParseUser.CurrentUser.Username != App.Instance.CurrentUserProfile.TempUserLogin)
+				if (ParseUser.CurrentUser == null || ParseUser.CurrentUser.Username != App.Instance.CurrentUserProfile.TempUserLogin)
 				{
 					query = ParseUser.Query
 				    	.OrderByDescending("score")
@@ -570,6 +581,8 @@ namespace Game.LeaderBoard
 					if (t.IsFaulted)
 					{
 						Debug.Log("Faulted from query in IGGUR");
+						getItemsCallback(response, ResponseCode.Fail);
+						return;
 					}
 					
 					IEnumerable<ParseUser> res = t.Result;
@@ -604,7 +617,7 @@ namespace Game.LeaderBoard
 				
 				List<UserRank> response = new List<UserRank>();
 				ParseQuery<ParseUser> query = null;
-				if (ParseUser.CurrentUser.Username != App.Instance.CurrentUserProfile.TempUserLogin)
+				if (ParseUser.CurrentUser == null || ParseUser.CurrentUser.Username != App.Instance.CurrentUserProfile.TempUserLogin)
 				{
 					query = ParseUser.Query
 						.OrderByDescending("score")
@@ -630,6 +643,8 @@ namespace Game.LeaderBoard
 					if (t.IsFaulted)
 					{
 						Debug.Log("Faulted from query in IGGUR");
+						getItemsCallback(response, ResponseCode.Fail);
+						return;
 					}
 					
 					IEnumerable<ParseUser> res = t.Result;
@@ -961,10 +976,10 @@ namespace Game.LeaderBoard
 
 			if(fbInstance.IsLoggedIn)
 			{
-				Debug.Log("#2 Current user name: " + ParseUser.CurrentUser["name"].ToString());
+				Debug.Log("#2 Current user name: " + (ParseUser.CurrentUser != null && ParseUser.CurrentUser.ContainsKey("name") ? ParseUser.CurrentUser["name"] : null));
 				if (ParseUser.CurrentUser.Username == App.Instance.CurrentUserProfile.TempUserLogin)
 				{
-					var taskTPU = ParseUser.LogInAsync(App.Instance.CurrentUserProfile.TempUserLogin, App.Instance.CurrentUserProfile.TempUserLogin);
+					var taskTPU = ParseUser.LogInAsync(App.Instance.CurrentUserProfile.TempUserLogin, App.Instance.CurrentUserProfile.TempUserPassword);
 					while (!taskTPU.IsCompleted) yield return null;
 					
 					ParseUser.CurrentUser["fbLogged"] = true;
@@ -990,7 +1005,7 @@ namespace Game.LeaderBoard
 				
 				if (task.IsFaulted)
 				{
-					var taskTPU = ParseUser.LogInAsync(App.Instance.CurrentUserProfile.TempUserLogin, App.Instance.CurrentUserProfile.TempUserLogin);
+					var taskTPU = ParseUser.LogInAsync(App.Instance.CurrentUserProfile.TempUserLogin, App.Instance.CurrentUserProfile.TempUserPassword);
 					while (!taskTPU.IsCompleted) yield return null;
 					
 					ParseUser.CurrentUser["fbLogged"] = false;
@@ -1032,7 +1047,7 @@ namespace Game.LeaderBoard
 				
 				_parseUser = null;
 				
-				var taskTPU = ParseUser.LogInAsync(App.Instance.CurrentUserProfile.TempUserLogin, App.Instance.CurrentUserProfile.TempUserLogin);
+				var taskTPU = ParseUser.LogInAsync(App.Instance.CurrentUserProfile.TempUserLogin, App.Instance.CurrentUserProfile.TempUserPassword);
 				while (!taskTPU.IsCompleted) yield return null;
 				
 				ParseUser.CurrentUser["fbLogged"] = false;

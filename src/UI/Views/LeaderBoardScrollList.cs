@@ -260,7 +260,8 @@ namespace UI.Views {
             }
             else if (_tabToggler.State == LeaderBoardTabToggler.ToggleState.Friends) {
                 // The friends list is paged on the client. The request is capped at the ids that
-                // remain, and nothing is asked for once start passes the end of the list.
+                // remain, and nothing is asked for once start passes the end of the list. The
+                // manager answers with the whole list, so it is placed from the first row.
                 var i = _appFriendsId.Count - start;
                 if ((_facebookManager.IsLoggedIn && start >= _appFriendsId.Count) || i < 0) {
                     IsLoading = false;
@@ -276,7 +277,7 @@ namespace UI.Views {
                         }
                         if (NextIndex == start) {
                             if (items.Any()) {
-                                UpdateItems(items, start);
+                                UpdateItems(items, 0);
                             }
                         } else {
                             Debug.LogError("Call GetItems from GetUsersRank");
@@ -477,7 +478,7 @@ namespace UI.Views {
             if (_facebookManager.IsLoggedIn) {
                 _facebookManager.Logout();
             } else {
-                Debug.Log("#1 Current user name: "+ParseUser.CurrentUser["name"]);
+                Debug.Log("#1 Current user name: "+(ParseUser.CurrentUser != null && ParseUser.CurrentUser.ContainsKey("name") ? ParseUser.CurrentUser["name"] : null));
                 _facebookManager.Login();
             }
         }
