@@ -977,7 +977,7 @@ namespace Game.LeaderBoard
 			if(fbInstance.IsLoggedIn)
 			{
 				Debug.Log("#2 Current user name: " + (ParseUser.CurrentUser != null && ParseUser.CurrentUser.ContainsKey("name") ? ParseUser.CurrentUser["name"] : null));
-				if (ParseUser.CurrentUser.Username == App.Instance.CurrentUserProfile.TempUserLogin)
+				if (ParseUser.CurrentUser != null && ParseUser.CurrentUser.Username == App.Instance.CurrentUserProfile.TempUserLogin)
 				{
 					var taskTPU = ParseUser.LogInAsync(App.Instance.CurrentUserProfile.TempUserLogin, App.Instance.CurrentUserProfile.TempUserPassword);
 					while (!taskTPU.IsCompleted) yield return null;
