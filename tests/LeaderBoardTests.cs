@@ -54,6 +54,14 @@ namespace Game.Tests {
             }
         }
 
+        // Players who sign up on the server while the game runs.
+        static void AddUsers(GameRun run, params Dictionary<string, object>[] added) {
+            string path = Path.Combine(run.DataFolder, "parse_users.json");
+            var users = JsonSerializer.Deserialize<List<Dictionary<string, object>>>(File.ReadAllText(path));
+            users.AddRange(added);
+            File.WriteAllText(path, JsonSerializer.Serialize(users));
+        }
+
         static bool IsFacebookUser(JsonElement u) {
             return u.TryGetProperty("authData", out _);
         }
@@ -132,10 +140,7 @@ namespace Game.Tests {
                 run.StartBattle();
                 run.Do("key escape\nseconds 1\nclick PauseLeaderBoardButton\nseconds 2");
                 // Another player with the best score signs up on the server after the list was loaded.
-                string path = Path.Combine(run.DataFolder, "parse_users.json");
-                var users = JsonSerializer.Deserialize<List<Dictionary<string, object>>>(File.ReadAllText(path));
-                users.Add(new Dictionary<string, object> { { "objectId", "newcomer" }, { "username", "newcomer" }, { "name", "Newcomer" }, { "score", 500 } });
-                File.WriteAllText(path, JsonSerializer.Serialize(users));
+                AddUsers(run, new Dictionary<string, object> { { "objectId", "newcomer" }, { "username", "newcomer" }, { "name", "Newcomer" }, { "score", 500 } });
 
                 List<UserRank> inside = null, beyond = null;
                 EngineLoop.Run(() => {
@@ -190,14 +195,9 @@ namespace Game.Tests {
                 Assert.Equal("Gert", top[0].Name);
 
                 // 150 players with better scores play after the player.
-                string path = Path.Combine(run.DataFolder, "parse_users.json");
-                var users = JsonSerializer.Deserialize<List<Dictionary<string, object>>>(File.ReadAllText(path));
                 string later = DateTime.UtcNow.AddMinutes(5).ToString("yyyy-MM-dd'T'HH:mm:ss.fff'Z'", CultureInfo.InvariantCulture);
-                for (int i = 0; i < 150; i++) {
-                    users.Add(new Dictionary<string, object> { { "objectId", "later" + i }, { "username", "later" + i }, { "name", "Later " + i },
-                        { "score", 1000 + i }, { "updatedAt", later } });
-                }
-                File.WriteAllText(path, JsonSerializer.Serialize(users));
+                AddUsers(run, Enumerable.Range(0, 150).Select(i => new Dictionary<string, object> { { "objectId", "later" + i },
+                    { "username", "later" + i }, { "name", "Later " + i }, { "score", 1000 + i }, { "updatedAt", later } }).ToArray());
                 EngineLoop.Run(() => LeaderBoardManager.Instance.GetGlobalUserRanks((list, code) => around = list));
                 run.Do("seconds 1");
                 Assert.Equal("Later 98", around[0].Name);
