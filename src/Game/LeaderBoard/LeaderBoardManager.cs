@@ -775,7 +775,7 @@ namespace Game.LeaderBoard
 			return App.Instance.CurrentUserProfile.Name;
 		}
 
-		string GetStorageObjectId()
+		string GetStorageTempUserLogin()
 		{
 			return App.Instance.CurrentUserProfile.TempUserLogin;
 		}
@@ -1033,7 +1033,7 @@ namespace Game.LeaderBoard
 				_parseUser["score"] = GetStorageScore();
 
 
-				_parseUser["tempUserLogin"] = GetStorageObjectId();
+				_parseUser["tempUserLogin"] = GetStorageTempUserLogin();
 				
 				_parseUser.SaveAsync();
 				
@@ -1106,11 +1106,11 @@ namespace Game.LeaderBoard
 
 		void CreateTestUsers()
 		{
-			foreach (object[] VARIABLE in _testRanks)
+			foreach (object[] testRank in _testRanks)
 			{
-				string username = (string)VARIABLE[5];
-				string password = (string)VARIABLE[6];
-				string email = (string)VARIABLE[4];
+				string username = (string)testRank[5];
+				string password = (string)testRank[6];
+				string email = (string)testRank[4];
 				var user = new ParseUser
 				{
 					Username = username,
@@ -1118,10 +1118,10 @@ namespace Game.LeaderBoard
 					Email = email // sets the email attribute, not required
 				};
 				
-				user["name"] = (string)VARIABLE[1];
-				user["picture"] = (string)VARIABLE[0];
-				user["facebookId"] = (long)VARIABLE[3];
-				user["score"] = (int)VARIABLE[2];
+				user["name"] = (string)testRank[1];
+				user["picture"] = (string)testRank[0];
+				user["facebookId"] = (long)testRank[3];
+				user["score"] = (int)testRank[2];
 				
 				Task signUpTask = user.SignUpAsync();
 			}

@@ -34,7 +34,7 @@ namespace UI.Views {
         private float _localsTopPosition;
         private bool _isRestoreScrollPos;
         private int _globalsIndex;
-        private float _globalsTopPositoin;
+        private float _globalsTopPosition;
         private Action _afterLoginAddFriendsAction;
         private bool _isNewRecordSet = false;
 
@@ -60,10 +60,10 @@ namespace UI.Views {
     	}
 
         void OnEnable() {
-            var userproflie = Core.App.Instance.CurrentUserProfile;
-            if (userproflie.MaxScore > userproflie.PrevScore) {
+            var userProfile = Core.App.Instance.CurrentUserProfile;
+            if (userProfile.MaxScore > userProfile.PrevScore) {
                 _isNewRecordSet = true;
-                userproflie.MaxScore = userproflie.MaxScore;
+                userProfile.MaxScore = userProfile.MaxScore;
                 _newRecord.alpha = 0f;
                 _newRecord.gameObject.SetActive(true);
                 var ta = _newRecord.GetComponent<TweenAlpha>();
@@ -138,7 +138,7 @@ namespace UI.Views {
                 if (_tabToggler.State == LeaderBoardTabToggler.ToggleState.Globals) {
                     CurrentIndex = _globalsIndex;
                     if (!showMe) {
-                        _isRestoreScrollPos = _globalsTopPositoin != 0;
+                        _isRestoreScrollPos = _globalsTopPosition != 0;
                     }
                 }
                 else if (_tabToggler.State == LeaderBoardTabToggler.ToggleState.Friends) {
@@ -262,12 +262,12 @@ namespace UI.Views {
                 // The friends list is paged on the client. The request is capped at the ids that
                 // remain, and nothing is asked for once start passes the end of the list. The
                 // manager answers with the whole list, so it is placed from the first row.
-                var i = _appFriendsId.Count - start;
-                if ((_facebookManager.IsLoggedIn && start >= _appFriendsId.Count) || i < 0) {
+                var remaining = _appFriendsId.Count - start;
+                if ((_facebookManager.IsLoggedIn && start >= _appFriendsId.Count) || remaining < 0) {
                     IsLoading = false;
                     return;
                 }
-                count = count > i ? i : count;
+                count = count > remaining ? remaining : count;
                 _leaderBoardManager.GetUserRanks(_appFriendsId, start, count, (items, responseCode) => {
                     try {
                         IsLoading = false;
@@ -332,7 +332,7 @@ namespace UI.Views {
                             if (_tabToggler.State == LeaderBoardTabToggler.ToggleState.Friends) {
                                 currentPosition = _friendsTopPosition;
                             } else if (_tabToggler.State == LeaderBoardTabToggler.ToggleState.Globals) {
-                                currentPosition = _globalsTopPositoin;
+                                currentPosition = _globalsTopPosition;
                             } else {
                                 currentPosition =  _localsTopPosition;
 
@@ -413,7 +413,7 @@ namespace UI.Views {
             // when the player comes back to it. Any state that is not Globals is saved as Locals.
             if (_tabToggler.State == LeaderBoardTabToggler.ToggleState.Globals) {
                 _globalsIndex = CurrentIndex;
-                _globalsTopPositoin = ItemsContainer.transform.localPosition.y;
+                _globalsTopPosition = ItemsContainer.transform.localPosition.y;
             }
             else {
     			_localsIndex = CurrentIndex;
@@ -460,7 +460,7 @@ namespace UI.Views {
             }
             else {
     			_globalsIndex = CurrentIndex;
-    			_globalsTopPositoin = ItemsContainer.transform.localPosition.y;
+    			_globalsTopPosition = ItemsContainer.transform.localPosition.y;
             }
             _tabToggler.State = LeaderBoardTabToggler.ToggleState.Locals;
             ResetItems(true);

@@ -4,7 +4,7 @@ namespace Assets.Scripts.Plugins.LeaderboardManager
 {
 	public class ParseUserQuery
 	{
-		public static void OrderByDescdending( string key, System.Func<int> cb)
+		public static void OrderByDescending( string key, System.Func<int> cb)
 		{
 		}
 	}

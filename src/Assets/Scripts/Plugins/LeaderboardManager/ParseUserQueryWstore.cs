@@ -8,7 +8,7 @@ namespace Assets.Scripts.Plugins.LeaderboardManager
 	{
         static EventHandler nr;
 
-		public static void OrderByDescdending( string key, System.Func<int> cb)
+		public static void OrderByDescending( string key, System.Func<int> cb)
 		{
 			WstoreInterop.OrderOut += delegate(object sender, EventArgs args) {
 
