@@ -85,10 +85,9 @@ public class GameBonusUI : MonoBehaviour
     {
         // The bar's full width is 25.5% of the background width, and it is centred by moving it
         // left by half that width.
-        float xProgressPos = this._gameBackground.width * 0.255f;
+        float xProgressWidth = this._gameBackground.width * 0.255f;
 
         Vector3 xProgressSpriteLocalPos = this._progressSprite.transform.localPosition;
-        float xProgressWidth = xProgressPos;        
         this._progressSprite.ResetAnchors();
         this._progressSprite.transform.localPosition = new Vector3(-xProgressWidth/2, xProgressSpriteLocalPos.y, xProgressSpriteLocalPos.z);
         this._progressSprite.width = (Int32)xProgressWidth;

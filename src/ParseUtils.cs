@@ -51,8 +51,7 @@ public class ParseUtils
         if (!String.IsNullOrEmpty(value))
         {
             // Throws when the name does not match an enum member.
-            T enumValue = (T)Enum.Parse(typeof(T), value);
-            return enumValue;
+            return (T)Enum.Parse(typeof(T), value);
         }
 
         return defaultValue;

@@ -38,9 +38,8 @@ public class PushBehaviour : MonoBehaviour
             helper.CallStatic("handleParsePushNotificationReceived", activity, args.StringPayload);
         };
 
-        IDictionary<string, object> dic;        
         // Only the whole-hour part of the UTC offset is sent, so a +5:30 zone is reported as 5.
-        dic = new Dictionary<string, object> {{ "timeZone", TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours }};
+        IDictionary<string, object> dic = new Dictionary<string, object> {{ "timeZone", TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours }};
 
         ParseCloud.CallFunctionAsync<IDictionary<string, object>>("updateInstallation", dic)
             .ContinueWith(t =>
@@ -77,8 +76,7 @@ public class PushBehaviour : MonoBehaviour
 
     public void SendPush()
     {
-        IDictionary<string, object> dic;        
-        dic = new Dictionary<string, object> {{ "timeZone", TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours }};
+        IDictionary<string, object> dic = new Dictionary<string, object> {{ "timeZone", TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours }};
 
         Debug.Log("Sending Push request");
 

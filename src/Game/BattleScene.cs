@@ -260,7 +260,7 @@ namespace Game
 				bonusScoreAcc += playerScore - prevPlayerScore;
 				// The progress fraction is 0 to 1 and is set before the level-up check, so it can
 				// briefly go above 1 before it drops back to 0.
-				_bonusUI.Progress = (float)bonusScoreAcc/(float)_currentBonusLevel.ScoreCost;
+				_bonusUI.Progress = (float)bonusScoreAcc/_currentBonusLevel.ScoreCost;
 				if(bonusScoreAcc >= _currentBonusLevel.ScoreCost)
 				{
 					_player.Level++;

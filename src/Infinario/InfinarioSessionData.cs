@@ -60,8 +60,8 @@ namespace Infinario {
 
         public Dictionary<string, object> ToDict() {
             Dictionary<string, object> dict = new Dictionary<string, object> {
-                {"lastSessionStartTsp", (long)StartTsp},
-                {"lastSeenTsp", (long)LastSeenTsp},
+                {"lastSessionStartTsp", StartTsp},
+                {"lastSeenTsp", LastSeenTsp},
                 {"companyToken", CompanyToken},
                 {"platform", Platform},
                 {"device", Device},

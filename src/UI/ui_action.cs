@@ -133,8 +133,7 @@ namespace UI
             if (!this._isProcess)
                 return;
 
-            var delta = Time.deltaTime;
-            this._currentValue += delta*this._toSpeed;
+            this._currentValue += Time.deltaTime*this._toSpeed;
             // The value is clamped to the target so the label never overshoots.
             if (this._currentValue >= this._to)
             {

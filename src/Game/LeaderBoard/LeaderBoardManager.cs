@@ -684,9 +684,6 @@ namespace Game.LeaderBoard
 		void AddToGetResults(List<UserRank> response, ResponseCode code, Action<List<UserRank>, ResponseCode> cb)
 		{
 			Debug.Log("got response in AddToGetResults");
-			foreach (var VARIABLE in response)
-			{
-			}
 			try {
 			lock(_getResults)
 			{
@@ -1118,12 +1115,12 @@ namespace Game.LeaderBoard
 					Email = email // sets the email attribute, not required
 				};
 				
-				user["name"] = (string)testRank[1];
-				user["picture"] = (string)testRank[0];
-				user["facebookId"] = (long)testRank[3];
-				user["score"] = (int)testRank[2];
+				user["name"] = testRank[1];
+				user["picture"] = testRank[0];
+				user["facebookId"] = testRank[3];
+				user["score"] = testRank[2];
 				
-				Task signUpTask = user.SignUpAsync();
+				user.SignUpAsync();
 			}
 			int countOfTestUsers = _testRanks.Count();
 			for (int i = 0; i < 100; i++)
@@ -1142,7 +1139,7 @@ namespace Game.LeaderBoard
 				user["picture"] = String.Empty;
 				user["facebookId"] = 0;
 				user["score"] = UnityEngine.Random.Range(20, 100);
-				Task signUpTask = user.SignUpAsync();
+				user.SignUpAsync();
 			}
 		}
 

@@ -215,8 +215,7 @@ namespace UI.Views {
             }
             // Asks for a 40-row window that starts up to 20 rows above the player's rank. The
             // start is clamped at 0, so rank 7 loads rows 0 to 39 and rank 50 loads rows 30 to 69.
-            var tempIndex = Math.Max(0,CurrentIndex-20);
-            GetItems(tempIndex, 40, CurrentIndex);
+            GetItems(Math.Max(0,CurrentIndex-20), 40, CurrentIndex);
         }
 
         protected override void GetItems(int start, int count = 8, int myPos = -1) {
@@ -355,7 +354,7 @@ namespace UI.Views {
                     catch (Exception e) {
                         Debug.LogError("Error " + e.Message);
                     }
-                }, (myPos >= 0)?true:false);
+                }, myPos >= 0);
             } catch (Exception e) {
                 Debug.LogError("Error " + e.Message);
             }
@@ -373,12 +372,11 @@ namespace UI.Views {
                 }
                 // Runs from the LoginStateChanged handler. It invites friends only if the login
                 // actually succeeded.
-                Action action = () => {
+                _afterLoginAddFriendsAction = () => {
                     if (_facebookManager.IsLoggedIn) {
                         OnAddFriendClick();
                     }
                 };
-                _afterLoginAddFriendsAction = action;
                 OnFacebookLoginClick();
             }
         }

@@ -24,7 +24,6 @@ namespace UI.Views {
                     yield return new WaitForEndOfFrame();
                     continue;
                 }
-                float aspect = (_logo00.width / (float) _logo00.height);
                 break;
             }
         }

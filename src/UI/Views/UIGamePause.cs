@@ -53,7 +53,6 @@ namespace UI.Views
 
         public void MuteSound( bool state)
         {
-            var sound = AudioController.GetCategoryVolume("Sounds");
             // The sound toggle drives both the GUI and gameplay sound categories, at full volume
             // or silent.
             AudioController.SetCategoryVolume("GUISounds", state?1:0);
@@ -62,7 +61,6 @@ namespace UI.Views
 
         public void MuteMusic(bool state )
         {
-            var sound = AudioController.GetCategoryVolume("Music");
             AudioController.SetCategoryVolume("Music", state ? 1 : 0);
         }
 

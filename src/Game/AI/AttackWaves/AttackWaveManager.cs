@@ -230,9 +230,8 @@ namespace Game.AI.AttackWaves {
                 // find end of current wave
                 float longestSubWaveTime = -1;
                 for (int i = 0; i < wave.attackSubWaves.Length; i++) {
-                    float time = 0;
                     AttackSubWave subWave = wave.attackSubWaves[ i ];
-                    time = subWave.delay + subWave.monstersSpawnTime;
+                    float time = subWave.delay + subWave.monstersSpawnTime;
 
                     if (time > longestSubWaveTime) {
                         longestSubWaveTime = time;
